@@ -1,0 +1,41 @@
+namespace HolodeckClient.Asset
+{
+    /// <summary>
+    /// Values count from 0 through 28; the last two skip to 31 and 32, so 29 and 30 are unused and
+    /// new entries before them shift values.
+    /// </summary>
+    public enum LSAssetEvent
+    {
+        ASSET_LOAD,
+        ASSET_LOADED,
+        ASSET_UNLOAD,
+        ASSET_UNLOADED,
+        ASSET_RESET_TRANSFORM,
+        ASSET_CHANGE_VISIBILITY,
+        ASSET_CHANGED_VISIBILITY,
+        ASSET_CHANGE_TRANSFORM,
+        ASSET_CHANGED_TRANSFORM,
+        ASSET_DOWNLOAD_PROGRESS,
+        ASSET_COPY_IN_MEMORY_PROGRESS,
+        ASSET_LOAD_SCENE_PROGRESS,
+        ASSET_LOAD_IN_SCENE_PROGRESS,
+        ASSET_LOADQUEUE_COUNT,
+        ASSET_VERSION_NOT_SUPPORTED,
+        ASSET_RESET_POSITION,
+        ASSET_RESET_ROTATION,
+        ASSET_RESET_SCALE,
+        ASSET_CHANGE_TRACKING_ID,
+        ASSET_NEARING_TRACKED_OBJECT,
+        ASSET_DISTANCING_TRACKED_OBJECT,
+        ASSET_LOADED_EVERYWHERE,
+        ASSET_QUEUED,
+        ASSET_CHANGED_TRACKING_ID,
+        ASSET_LOADING_FAILED,
+        ASSET_ROOM_ORIGIN_CHANGED,
+        SCENE_ASSET_INITIALIZED,
+        ASSET_LOADING_STARTED,
+        ASSET_LOADED_SESSION,
+        ASSET_CHANGE_TRACKING_COLLISION_WARNING = 31,
+        ASSET_CHANGED_TRACKING_COLLISION_WARNING = 32
+    }
+}

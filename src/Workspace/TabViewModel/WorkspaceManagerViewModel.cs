@@ -1,0 +1,17 @@
+using HolodeckClient.Utils.BaseClasses;
+
+namespace HolodeckClient.Workspace.TabViewModel
+{
+    public class WorkspaceManagerViewModel : BindableBase
+    {
+        public void Destroy()
+        {
+            ClearDestroyAllViews();
+        }
+
+        public void ClearDestroyAllViews()
+        {
+
+        }
+    }
+}
