@@ -21,11 +21,10 @@ using HolodeckClient.Asset.TabView;
 using HolodeckClient.Conferencing.TabView;
 using HolodeckClient.Workspace.TabView;
 using HolodeckClient.Event;
-using HolodeckClient.Event.InputDevice;
 using HolodeckClient.User;
 using HolodeckClient.UserLogin;
 using HolodeckClient.Log;
-using HolodeckClient.Process;
+using GARVEMEX.Session;
 using SharedClasses.Utils;
 using HolodeckClient.RemoteBackpack;
 using HolodeckClient.RemoteBackpack.TabView;
@@ -182,8 +181,8 @@ namespace HolodeckClient
         }
 
         /// <summary>
-        /// Throws if CenterLayout has not been set by a constructor yet, or if the index is out of
-        /// range.
+        /// Throws if CenterLayout has not been set by a constructor yet. CenterLayoutGrid has the
+        /// columns 0 (tabs), 1 (splitter) and 2 (application manager or hosted application).
         /// </summary>
         public static double GetCenterLayoutViewWidth(int columnIdx)
         {
@@ -191,8 +190,8 @@ namespace HolodeckClient
         }
 
         /// <summary>
-        /// CenterLayoutGrid declares no rows in its XAML, so any index here goes past the end of
-        /// RowDefinitions and throws.
+        /// CenterLayoutGrid declares no rows; the hosted application's height is read from row 0
+        /// of MainLayoutGrid (LSApplicationManager.GetHostWindowViewHeight).
         /// </summary>
         public static double GetCenterLayoutViewHeight(int rowIdx)
         {
@@ -437,8 +436,8 @@ namespace HolodeckClient
                 Console.WriteLine("file: " + path);
                 // Reset goes out before load so the loaded session replaces the current state; the
                 // additive variant skips this step. Each load gets a new GUID.
-                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSession.SESSION_RESET);
-                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSession.SESSION_LOAD, path, Guid.NewGuid().ToString());
+                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSessionEvent.SESSION_RESET);
+                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSessionEvent.SESSION_LOAD, path, Guid.NewGuid().ToString());
                 
             }
         }
@@ -456,7 +455,7 @@ namespace HolodeckClient
             {
                 string path = openFolderDialog.SelectedPath;
                 Console.WriteLine("file: " + path);
-                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSession.SESSION_LOAD, path, Guid.NewGuid().ToString());
+                LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSessionEvent.SESSION_LOAD, path, Guid.NewGuid().ToString());
             }
         }
 
@@ -478,7 +477,7 @@ namespace HolodeckClient
                 System.IO.Directory.CreateDirectory(path);
             }
 
-            LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSession.SESSION_SAVE, path);
+            LSEventHandler.DispatchLocalEvent(LSModule.SESSION, (int)LSSessionEvent.SESSION_SAVE, path);
         }
 
         /// <summary>

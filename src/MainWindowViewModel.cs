@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Shell;
 
 using HolodeckClient.Event;
-using HolodeckClient.Event.InputDevice;
 using HolodeckClient.Applications;
 using HolodeckClient.Log;
 using HolodeckClient.RemoteBackpack.TabView;

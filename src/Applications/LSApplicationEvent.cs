@@ -30,5 +30,9 @@ namespace HolodeckClient.Applications
         FAILED_WEBSERVER_CONNECTION,
         CONTINUE_UNVERIFIED,
         SET_AVAILABLE_ROLES,
+        USERMANAGER_READY,
+        TOKEN_SUCCESSFULL_REFRESHED,
+        RUN,
+        STOP,
     }
 }

@@ -185,6 +185,7 @@ namespace HolodeckClient.Applications
                         case LSApplicationEvent.LOGIN_DONE:
                         {
                             LoadApplications(GetApplicationsInfoPath());
+                            RequestApplicationListFromServer();
                             if (applicationsChangedListener != null)
                                 applicationsChangedListener();
                             break;
@@ -442,7 +443,7 @@ namespace HolodeckClient.Applications
             }
         }
 
-        public static void StartApplication(LSApplication application, string roomName, string roomOption, string hashedPw)
+        public static void StartApplication(LSApplication application, string roomName, string roomOption, string hashedPw = "")
         {
             // Exists looks the path up in the registered list, so only applications added to this
             // manager can be started.

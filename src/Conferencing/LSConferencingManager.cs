@@ -20,6 +20,7 @@ using HolodeckClient.UserLogin;
 using HolodeckClient.Utils;
 using HolodeckControlCenter_UserInterface;
 using Microsoft.Win32;
+using PhotonWrapper;
 
 namespace HolodeckClient.Conferencing
 {
@@ -96,6 +97,7 @@ namespace HolodeckClient.Conferencing
 
             Http.responseEventListener += OnHttpResponse;
             LSRemoteBackpackManager.remoteUserClientNumberChanged += LSRemoteBackpackManager_remoteUserClientNumberChanged;
+            SystemEvents.PowerModeChanged += OnPowerChange;
         }
 
         private static void OnApplicationsChanged()
@@ -176,12 +178,7 @@ namespace HolodeckClient.Conferencing
 
         private static void LSRemoteBackpackManager_remoteUserClientNumberChanged()
         {
-            LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.GET_AV_CLIENTS, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
-        }
-
-        private static void PhotonResponseAction(ExitGames.Client.Photon.EventData obj)
-        {
-            LSConsole.WriteLine(obj.ToStringFull(), ConsoleColor.Red);
+            LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.SET_HOST_LICENSE_INFO, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
         }
 
         internal static void ShowInviteWindow()
@@ -337,7 +334,7 @@ namespace HolodeckClient.Conferencing
             }
             if (photonRoomInfo != null) 
             {
-                var val = (string)photonRoomInfo.CustomProperties[((int)LSRoomCustomProperties.HOST_CLIENTS).ToString()];
+                var val = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.HOST_LICENSE_INFO).ToString()];
                 if (val != null) {
                     if(Int32.Parse(val) > 0) {
                         return true;
@@ -413,7 +410,7 @@ namespace HolodeckClient.Conferencing
 
         private static bool AreWeHosting()
         {
-            var hostID = (string)CurrentRoom.CustomProperties[((int)LSRoomCustomProperties.HOST_ID).ToString()];
+            var hostID = (string)CurrentRoom.CustomProperties[((int)RoomProperties.APP_HOST_ID).ToString()];
             return (LSUserManager.localUser.UserID == hostID);
         }
 
@@ -469,7 +466,7 @@ namespace HolodeckClient.Conferencing
             }
             if (photonRoomInfo != null)
             {
-                var val = (string)photonRoomInfo.CustomProperties[((int)LSRoomCustomProperties.JOINED_USERS).ToString()];
+                var val = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.JOINED_USERS).ToString()];
                 if (val != null)
                 {
                     string[] userIDs = val.Split(null);
@@ -487,12 +484,27 @@ namespace HolodeckClient.Conferencing
             var app = LSApplicationManager.GetApplication(appID);
             if (app != null)
             {
-                LSApplicationManager.StartApplication(app, roomName, "join");
+                LSApplicationManager.StartApplication(app, roomName, "join", "");
             }
             else
             {
                 LSConsole.WriteLine("[JoinRoom] could not find application with ID: " + appID, ConsoleColor.Yellow);
             }
+        }
+
+        // starts the application with the option to create a room; the name is made unique when the settings ask for it
+        public static void CreateRoom(string roomName, string password, string appID)
+        {
+            var app = LSApplicationManager.GetApplication(appID);
+            if (app == null)
+            {
+                LSConsole.WriteLine("[CreateRoom] could not find application with ID: " + appID, ConsoleColor.Yellow);
+                return;
+            }
+            string name = LSSettings.CreateUniqueRoomNames ? ROOM_GUID_INDICATOR + ShortGuid.NewGuid().Value + roomName : roomName;
+            string hashedPassword = string.IsNullOrEmpty(password) ? "" : Hashing.SHA256(password.Trim());
+            LastRunApplication = app;
+            LSApplicationManager.StartApplication(app, name, "create", hashedPassword);
         }
 
         // attempts to leave the room
@@ -536,9 +548,9 @@ namespace HolodeckClient.Conferencing
         {
             if (_module == LSModule.USER)
             {
-                switch ((LSUserEvents)_internalEvent)
+                switch ((LSUserEvent)_internalEvent)
                 {
-                    case LSUserEvents.CONNECTION_STATE:
+                    case LSUserEvent.CONNECTION_STATE:
 						if (MainWindow.HasValidLic && MainWindow.InviteCode == null) {
 							if (connectionState == LSPhotonConnectionState.CONNECTED || connectionState == LSPhotonConnectionState.CONNECTING) {
 								Disconnect();
@@ -648,9 +660,9 @@ namespace HolodeckClient.Conferencing
 
             if (AreWeHosting())
             {
-                LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.GET_AV_CLIENTS, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
+                LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.SET_HOST_LICENSE_INFO, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
             } else if (invInfo != null) {
-                LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.GET_AV_CLIENTS, LSUserManager.localUser.UserID, invInfo.InviteCode);
+                LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.SET_HOST_LICENSE_INFO, LSUserManager.localUser.UserID, invInfo.InviteCode);
             }
         }
 
@@ -707,7 +719,7 @@ namespace HolodeckClient.Conferencing
                 case PhotonHostingType.SelfHosted:
                     LSPhotonClientSingleton.I.Client.ConnectUsingServerAddress(LSSettings.ConferencingIP + ":" + LSSettings.ConferencingPort.ToString());
                     break;
-                case PhotonHostingType.PhotonCloud:
+                case PhotonHostingType.PublicCloud:
                     LSPhotonClientSingleton.I.Client.ConnectUsingAppId(LSSettings.ConferencingAppId, Enum.GetName(typeof(PhotonRegionCode), LSSettings.ConferencingRegionCode));
                     break;
             }
@@ -718,7 +730,7 @@ namespace HolodeckClient.Conferencing
         /// </summary>
         internal static void Disconnect()
         {
-            ConnectionState = LSPhotonConnectionState.CONNECTED;
+            ConnectionState = LSPhotonConnectionState.DISCONNECTING;
             LSPhotonClientSingleton.I.Client.Disconnect(global::Photon.Realtime.DisconnectCause.DisconnectByClientLogic);
             // need to reset the rooms to null for a proper all rooms tab update
             RoomCount = 0;

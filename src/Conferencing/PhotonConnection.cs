@@ -10,7 +10,9 @@ namespace HolodeckClient.Conferencing
         LEAVE_ROOM,
         ROOM_CLOSED,
         ROOM_CREATED,
-        SET_HOST_LICENSE_INFO
+        SET_HOST_LICENSE_INFO,
+        LOG,
+        ERROR
     }
 
     /// <summary>

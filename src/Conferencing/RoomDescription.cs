@@ -81,13 +81,13 @@ namespace HolodeckClient.Conferencing
         public string HashedPassword {
             get {
                 string pw = "";
-                if (CustomProperties.ContainsKey(((int) LSRoomCustomProperties.PASSWORD).ToString())) {
-                    pw = CustomProperties[((int) LSRoomCustomProperties.PASSWORD).ToString()].ToString();
+                if (CustomProperties.ContainsKey(((int) RoomProperties.PASSWORD).ToString())) {
+                    pw = CustomProperties[((int) RoomProperties.PASSWORD).ToString()].ToString();
                 }
                 return pw;
             }
             set {
-                CustomProperties[((int) LSRoomCustomProperties.PASSWORD).ToString()] = value;
+                CustomProperties[((int) RoomProperties.PASSWORD).ToString()] = value;
             }
         }
 

@@ -136,9 +136,9 @@ namespace HolodeckClient.Configuration
             set
             {
                 this.SetProperty(ref selectedTrackingType, value);
-                // Indices line up with enum values because the list is built from Enum.GetNames in
-                // declaration order; that assumes the enum values run 0, 1, 2… in that order.
-                ShowMotive = selectedTrackingType == (int)TrackingType.MOTIVE;
+                // The combo lists the names in Enum.GetValues order, so the index is mapped to its
+                // value (Custom is 99, not its index).
+                ShowMotive = ValueAtIndex(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
             }
         }
 
@@ -165,8 +165,8 @@ namespace HolodeckClient.Configuration
             set
             {
                 this.SetProperty(ref selectedPhotonHostingType, value);
-                // The same index-equals-enum-value assumption as with the tracking type.
-                ShowPhotonIpConfig = selectedPhotonHostingType == (int)PhotonHostingType.LOCAL;
+                // Index equals value here, because PhotonHostingType runs 0, 1.
+                ShowPhotonIpConfig = selectedPhotonHostingType == (int)PhotonHostingType.SelfHosted;
             }
         }
 
@@ -287,6 +287,7 @@ namespace HolodeckClient.Configuration
             // Taken once, so the flag does not follow applications that start or stop while the
             // window is open.
             NoApplicationRunning = !LSApplicationManager.IsApplicationRunning;
+            launchInNewWindow = LSSettings.LaunchInNewWindow;
 
             GetVRAppsPathCommand = new RelayCommand(_ => { OpenPathBrowser(); });
 
@@ -319,12 +320,12 @@ namespace HolodeckClient.Configuration
             MotiveDataPort = LSSettings.MotiveDataPort.ToString();
             // Options for the user prefab
             UserPrefabTypes = Enum.GetNames(typeof(UserPrefabType));
-            InputDevices = Enum.GetNames(typeof(InputDevice));
+            InputDevices = Enum.GetNames(typeof(HolodeckClient.User.InputDevice));
             TrackingTypes = Enum.GetNames(typeof(TrackingType));
             // Set the values to the saved ones
-            SelectedUserPrefabType = LSSettings.UserPrefabType;
-            SelectedInputDevice = LSSettings.InputDevice;
-            SelectedTrackingType = LSSettings.TrackingType;
+            SelectedUserPrefabType = IndexOfValue(typeof(UserPrefabType), LSSettings.UserPrefabType);
+            SelectedInputDevice = IndexOfValue(typeof(HolodeckClient.User.InputDevice), LSSettings.InputDevice);
+            SelectedTrackingType = IndexOfValue(typeof(TrackingType), LSSettings.TrackingType);
             CachingTypes                    = Enum.GetNames(typeof(CachingType));
             // Underscores in the enum names become spaces for display. The order matches timeVals,
             // because GetNames and GetValues both sort by value.
@@ -400,13 +401,13 @@ namespace HolodeckClient.Configuration
 
             LSSettings.CachingType = SelectedCachingType;
 
-            LSSettings.UserPrefabType = SelectedUserPrefabType;
-            LSSettings.InputDevice = SelectedInputDevice;
-            LSSettings.TrackingType = SelectedTrackingType;
+            LSSettings.UserPrefabType = ValueAtIndex(typeof(UserPrefabType), SelectedUserPrefabType, LSSettings.defaultUserPrefabType);
+            LSSettings.InputDevice = ValueAtIndex(typeof(HolodeckClient.User.InputDevice), SelectedInputDevice, LSSettings.defaultInputDevice);
+            LSSettings.TrackingType = ValueAtIndex(typeof(TrackingType), SelectedTrackingType, LSSettings.defaultTrackingType);
 
             LSSettings.VRAppsPath = VRAppsPath;
-            // The backing field is used, not the property, and it is only set through the setter,
-            // so if the box was never toggled this writes false.
+            // The backing field holds the current value (read in the constructor, kept by the
+            // setter); the property would read the file just reloaded above.
             LSSettings.LaunchInNewWindow = launchInNewWindow;
 
             ConfigManager.SaveSettings();
@@ -418,6 +419,23 @@ namespace HolodeckClient.Configuration
             LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Configurations applied");
 
             RequestClose?.Invoke(null, null);
+        }
+
+        /// <summary>
+        /// Combo index of a stored enum value, -1 when the enum has no such value.
+        /// </summary>
+        private static int IndexOfValue(Type enumType, int value)
+        {
+            return Array.IndexOf(Enum.GetValues(enumType), Enum.ToObject(enumType, value));
+        }
+
+        /// <summary>
+        /// Enum value at a combo index, defaultValue when the index selects nothing.
+        /// </summary>
+        private static int ValueAtIndex(Type enumType, int index, int defaultValue)
+        {
+            Array values = Enum.GetValues(enumType);
+            return index >= 0 && index < values.Length ? Convert.ToInt32(values.GetValue(index)) : defaultValue;
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace HolodeckClient.Event
         /// </summary>
         LOCAL_UI = 20,
         SETTINGS,
+        CONNECTION_CONTROLLER,
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ namespace HolodeckClient.Network
 
             // Add connection to list
             connections.Add(connection);
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSUIEvents.ON_REMOTE_CONNECTED, new object[] { connection.userID });
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.CONNECTED, new object[] { connection.userID });
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace HolodeckClient.Network
             {
                 LSEventHandler.DispatchRemoteEvent(LSModule.USER, (int)LSUserEvent.LS_USER_LOGOUT, new object[] { description.userID });
                 connections.Remove(description);
-                LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSUIEvents.ON_REMOTE_DISCONNECTED, new object[] { description });
+                LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.DISCONNECTED, new object[] { description });
             }
         }
 
@@ -138,7 +138,7 @@ namespace HolodeckClient.Network
         {
             if (_module == LSModule.PHOTON)
             {
-                if (_internalEvent == (int)LSPhotonEvents.CONNECTION_ERROR)
+                if (_internalEvent == (int)LSPhotonEvents.CONNECTION_FAILED)
                 {
                     string message = _data[0].ToString();
                     LSEventHandler.DispatchLogEvent(LSLogMessageType.ERROR, "Could not connect to Photon-Server: " + message);
@@ -426,6 +426,9 @@ namespace HolodeckClient.Network
                         case GARVEMEX.Session.LSSessionEvent.START_RUNNING:
                         case GARVEMEX.Session.LSSessionEvent.STOP_RUNNING:
                         case GARVEMEX.Session.LSSessionEvent.SESSION_UPDATED:
+                        case GARVEMEX.Session.LSSessionEvent.SESSION_RESET:
+                        case GARVEMEX.Session.LSSessionEvent.SESSION_LOAD:
+                        case GARVEMEX.Session.LSSessionEvent.SESSION_SAVE:
                             try
                             {
                                 LSConnectionDescription description = connections.Find(x => x.isHost);

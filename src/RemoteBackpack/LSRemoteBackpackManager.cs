@@ -240,7 +240,7 @@ namespace HolodeckClient.RemoteBackpack
                         if (backpackClients[i].connection == connection)
                         {
                             // notify
-                            backpackClientRemovedDelegate(backpackClients[i]);
+                            backpackClientRemovedDelegate?.Invoke(backpackClients[i]);
                             // remove
                             backpackClients.RemoveAt(i);
                             return;
@@ -774,7 +774,7 @@ namespace HolodeckClient.RemoteBackpack
 
             BackpackClient backpackClient = GetBackpackClient(connection);
             UpdateBackpackInfo(backpackClient, incomingData);
-            backpackClientChangedDelegate(backpackClient);
+            backpackClientChangedDelegate?.Invoke(backpackClient);
         }
         static void ReceivePowerStatus(NetworkCommsDotNet.Connections.Connection connection, PowerStatusInfo incomingData)
         {
@@ -783,7 +783,7 @@ namespace HolodeckClient.RemoteBackpack
 
             BackpackClient backpackClient = GetBackpackClient(connection);
             UpdatePowerStatusInfo(backpackClient, incomingData);
-            backpackClientChangedDelegate(backpackClient);
+            backpackClientChangedDelegate?.Invoke(backpackClient);
         }
         static void ReceiveRemoteDesktopConnectionInfo(NetworkCommsDotNet.Connections.Connection connection, string incomingObject)
         {
@@ -805,7 +805,7 @@ namespace HolodeckClient.RemoteBackpack
             {
                 BackpackClient backpackClient = GetBackpackClient(connection);
                 backpackClient.unityStartConfig = unityStartConfig;
-                backpackClientChangedDelegate(backpackClient);
+                backpackClientChangedDelegate?.Invoke(backpackClient);
 
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -821,7 +821,7 @@ namespace HolodeckClient.RemoteBackpack
 
             BackpackClient backpackClient = GetBackpackClient(connection);
             UpdateApplicationInfos(backpackClient, incomingData);
-            backpackClientChangedDelegate(backpackClient);
+            backpackClientChangedDelegate?.Invoke(backpackClient);
         }
 
         static void ReceiveStartService(NetworkCommsDotNet.Connections.Connection connection, string incomingData)

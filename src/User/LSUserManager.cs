@@ -348,6 +348,7 @@ namespace HolodeckClient.User
                             break;
 
                         case LSApplicationEvent.SET_TOKEN:
+                        case LSApplicationEvent.TOKEN_SUCCESSFULL_REFRESHED:
                             string userId = _data[0].ToString();
                             string newToken = _data[1].ToString();
 
@@ -427,6 +428,7 @@ namespace HolodeckClient.User
                             break;
 
                         case LSUserEvent.USER_REMOVE:
+                        case LSUserEvent.LS_USER_LOGOUT:
                             {
                                 string id = (string)_data[0];
 

@@ -27,7 +27,10 @@ namespace HolodeckClient.User
         USER_ASSIGNED_ROLE,
         SET_WORKSPACE_COLOR,
         INVITED_USER_JOINED,
-        INVITED_USER_LEFT
+        INVITED_USER_LEFT,
+        WEBSERVER_URL_CHANGED,
+        LS_USER_LOGOUT,
+        CONNECTION_STATE
     }
 
     public enum CachingType

@@ -13,7 +13,6 @@ using System.Windows;
 using SharedClasses.Utils;
 using HolodeckClient.Event;
 using System.Threading;
-using HolodeckClient.Network.Rooms;
 using System.Linq;
 
 namespace HolodeckClient.UserLogin

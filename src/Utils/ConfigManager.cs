@@ -13,7 +13,7 @@ namespace HolodeckClient.Utils
         private static String ConfigFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Syrador", "HCC");
         private static String ConfigFilename = Path.Combine(ConfigFolder, "config.cfg");
 
-        private static Configuration config = null;
+        private static SharpConfig.Configuration config = null;
         private static Section settings = null;
 
         /// <summary>
@@ -82,12 +82,12 @@ namespace HolodeckClient.Utils
             {
                 if (File.Exists(ConfigFilename))
                 {
-                    config = Configuration.LoadFromFile(ConfigFilename);
+                    config = SharpConfig.Configuration.LoadFromFile(ConfigFilename);
                     settings = config["General"];
                 }
                 else
                 {
-                    config = new Configuration();
+                    config = new SharpConfig.Configuration();
                     settings = new Section("General");
                     config.Add(settings);
                 }
@@ -115,7 +115,7 @@ namespace HolodeckClient.Utils
                 Console.WriteLine("Not saving all settings because we are in invite mode");
                 if (File.Exists(ConfigFilename))
                 {
-                    Section backup = Configuration.LoadFromFile(ConfigFilename)["General"];
+                    Section backup = SharpConfig.Configuration.LoadFromFile(ConfigFilename)["General"];
                     foreach(string key in DoNotSave)
                     {
                         CopySetting(key, backup, settings);

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using HolodeckClient.Utils.TabSystem;
+using HolodeckClient.Applications.View;
 
 namespace HolodeckClient.Applications.TabView
 {

@@ -127,9 +127,9 @@ namespace HolodeckClient.Applications.TabViewModel
 
         private static void DownloadManager_OnSucessfullDownload(string url, string folder, string file)
         {
-            // Plain string concatenation, so folder must end with a separator, e.g. "C:\Apps\"
-            // plus "42.zip" gives "C:\Apps\42".
-            string extractPath = Path.Combine(folder + Path.GetFileNameWithoutExtension(file));
+            // Extracts into a folder named after the zip inside folder, e.g. "C:\Apps" and "42.zip"
+            // give "C:\Apps\42".
+            string extractPath = Path.Combine(folder, Path.GetFileNameWithoutExtension(file));
 
             LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Download successful, unzipping...");
 

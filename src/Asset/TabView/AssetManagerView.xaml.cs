@@ -14,8 +14,7 @@ namespace HolodeckClient.Asset.TabView
 		}
 
 		public void Destroy() {
-			// Throws if the DataContext is not an AssetManagerViewModel, because GetViewModel then
-			// returns null; the closing tab relies on this call.
+			// The AssetManagerViewModel is the DataContext set in the XAML; the closing tab relies on this call.
 			GetViewModel().Destroy();
 		}
 

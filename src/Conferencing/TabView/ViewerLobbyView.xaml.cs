@@ -78,21 +78,21 @@ namespace HolodeckClient.Conferencing.TabView
 
                 if (sender == Vive)
                 { 
-                    LSSettings.TrackingType = (int)TrackingDevice.Vive;
-                    LSSettings.InputDevice = (int)InputDevice.Wands;
-                    LSSettings.UserPrefabType = (int)UserPrefabType.Vive;
+                    LSSettings.TrackingType = (int)User.TrackingType.BaseStation;
+                    LSSettings.InputDevice = (int)User.InputDevice.Vive;
+                    LSSettings.UserPrefabType = (int)User.UserPrefabType.Vive;
                 }
                 else if (sender == Oculus)
                 {
-                    LSSettings.TrackingType = (int)TrackingDevice.Vive;
-                    LSSettings.InputDevice = (int)InputDevice.Touch;
-                    LSSettings.UserPrefabType = (int)UserPrefabType.Oculus;
+                    LSSettings.TrackingType = (int)User.TrackingType.BaseStation;
+                    LSSettings.InputDevice = (int)User.InputDevice.OculusTouch;
+                    LSSettings.UserPrefabType = (int)User.UserPrefabType.Oculus;
                 }
                 else if (sender == None)
                 {
-                    LSSettings.TrackingType = (int)TrackingDevice.None;
-                    LSSettings.InputDevice = (int)InputDevice.None;
-                    LSSettings.UserPrefabType = (int)UserPrefabType.KeyboardMouse;
+                    LSSettings.TrackingType = (int)User.TrackingType.None;
+                    LSSettings.InputDevice = (int)User.InputDevice.MouseKeyboard;
+                    LSSettings.UserPrefabType = (int)User.UserPrefabType.DesktopWalking;
                 }
 
                 // Saved only after the user confirmed, so the stored hardware settings change only

@@ -9,7 +9,6 @@ using HolodeckClient.Utils.BaseClasses;
 using HolodeckClient.Utils;
 using HolodeckClient.Conferencing.RoomLogin;
 using HolodeckClient.Conferencing.TabView;
-using HolodeckClient.Hardware;
 
 
 namespace HolodeckClient.Conferencing.TabViewModel
@@ -278,7 +277,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             if (LSConferencingManager.rooms.Count > 0)
             {
                 // enumerate all available rooms from photon
-                foreach (KeyValuePair<string, Photon.Realtime.RoomInfo> currentRoom in LSConferencingManager.rooms)
+                foreach (KeyValuePair<string, global::Photon.Realtime.RoomInfo> currentRoom in LSConferencingManager.rooms)
                 {
                     // GetLSRoomInfo can return null for a room. Such rooms are left out of the
                     // list and only logged.

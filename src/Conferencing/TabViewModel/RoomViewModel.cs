@@ -100,7 +100,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             {
                 // Anything thrown by the lookup or by the cast to string ends in "not set". A
                 // value that is null without throwing is shown as empty.
-                string sessionCreator = (string)roomDescription.CustomProperties[LSRoomPropertiesKey.creator.ToString()];
+                string sessionCreator = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_HOST_ID).ToString()];
                 SessionCreator = sessionCreator;
 
             }
@@ -115,7 +115,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application from the room info
             try
             {
-                string applicationName = (string)roomDescription.CustomProperties[LSRoomPropertiesKey.appName.ToString()];
+                string applicationName = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_NAME).ToString()];
                 ApplicationName = applicationName;
             }
             catch (Exception)
@@ -126,7 +126,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application version from the room
             try
             {
-                string applicationVersion = (string)roomDescription.CustomProperties[LSRoomPropertiesKey.appVersion.ToString()];
+                string applicationVersion = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_VERSION).ToString()];
                 ApplicationVersion = applicationVersion;
             }
             catch (Exception)
@@ -137,7 +137,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application ID from the room
             try
             {
-                string applicationID = (string)roomDescription.CustomProperties[LSRoomPropertiesKey.appId.ToString()];
+                string applicationID = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_ID).ToString()];
                 // This ID is used both for the install check and for joining. "not set" here means
                 // no installed application will normally match.
                 ApplicationID = applicationID;

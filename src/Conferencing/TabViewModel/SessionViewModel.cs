@@ -6,7 +6,6 @@ using HolodeckClient.User;
 using HolodeckClient.User.TabViewModel;
 using HolodeckClient.Utils;
 using HolodeckClient.Utils.BaseClasses;
-using PhotonWrapper.UnityImplementation;
 
 namespace HolodeckClient.Conferencing.TabViewModel
 {
@@ -59,7 +58,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
             try
             {
-                string creatorID = (string) roomDescription.CustomProperties[((int) LSPhotonRoomPropertiesKeys.CreatorID).ToString()];
+                string creatorID = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_HOST_ID).ToString()];
                 IsHost = LSUserManager.localUser.UserID == creatorID;
             }
             catch (Exception)
@@ -69,7 +68,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
             try
             {
-                string appName = (string) roomDescription.CustomProperties[((int) LSPhotonRoomPropertiesKeys.ApplicationName).ToString()];
+                string appName = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_NAME).ToString()];
                 ApplicationName = appName;
             }
             catch (Exception)
@@ -79,7 +78,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
             try
             {
-                string appVersion = (string) roomDescription.CustomProperties[((int) LSPhotonRoomPropertiesKeys.ApplicationVersionKey).ToString()];
+                string appVersion = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_VERSION).ToString()];
                 ApplicationVersion = appVersion;
             }
             catch (Exception)

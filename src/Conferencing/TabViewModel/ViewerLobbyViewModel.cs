@@ -241,22 +241,18 @@ namespace HolodeckClient.Conferencing.TabViewModel
         private void SaveWorkspaceSettings()
         {
             LSSettings.WorkspaceColor = Helper.ColorToRGBA(WorkspaceColor);
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, LSEvents.REMOTE_UI_WORKSPACE_SETTINGS_CHANGED);
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.WORKSPACE_CHANGED);
         }
 
         private void OnConnectionChanged(LSPhotonConnectionState connectionState)
         {
             switch (connectionState)
             {
-                case LSPhotonConnectionState.Disconnected:
+                case LSPhotonConnectionState.DISCONNECTED:
                     break;
-                case LSPhotonConnectionState.Connecting:
+                case LSPhotonConnectionState.CONNECTING:
                     break;
-                case LSPhotonConnectionState.ConnectedToMaster:
-                    break;
-                case LSPhotonConnectionState.JoinedLobby:
-                    break;
-                case LSPhotonConnectionState.JoinedRoom:
+                case LSPhotonConnectionState.CONNECTED:
                     break;
                 default:
                     break;

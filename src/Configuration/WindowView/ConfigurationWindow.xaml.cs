@@ -14,9 +14,10 @@ namespace HolodeckClient.Configuration.WindowView
         public ConfigurationWindow()
         {
             InitializeComponent();
+            DataContext = new ConfigurationWindowViewModel();
 
-            // The hookup waits for Loaded because DataContext is usually assigned after the
-            // constructor. A view model without ICloseable cannot close the window.
+            // The hookup waits for Loaded, so a DataContext assigned after the constructor is
+            // used. A view model without ICloseable cannot close the window.
             Loaded += (s, e) =>
             {
                 if (DataContext is ICloseable)

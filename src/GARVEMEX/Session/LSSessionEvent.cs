@@ -1,7 +1,7 @@
 namespace GARVEMEX.Session 
 {
     /// <summary>
-    /// Values 0 to 4 are used as _internalEvent in session events.
+    /// Values are used as _internalEvent in session events.
     /// </summary>
     public enum LSSessionEvent
     {
@@ -9,6 +9,10 @@ namespace GARVEMEX.Session
         SESSION_CREATED,
         SESSION_LOAD,
         SESSION_SAVE,
-        SESSION_NEW
+        SESSION_NEW,
+        SESSION_RESET,
+        START_RUNNING,
+        STOP_RUNNING,
+        SESSION_UPDATED
     }
 }

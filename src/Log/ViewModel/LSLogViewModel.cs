@@ -198,16 +198,15 @@ namespace HolodeckClient.Log.ViewModel
 
         /// <summary>
         /// Replaces the displayed entries with those whose severity is enabled. DEBUG entries
-        /// always pass. An empty or null list returns before Clear, so the previous entries stay on
-        /// screen.
+        /// always pass. An empty or null list leaves the display empty, as after Clear.
         /// </summary>
         public void FilterLog(List<LSLogMessageDescription> _descs)
         {
-            if (_descs == null || _descs.Count == 0)
-                return;
-
             // Clear current displayed entries
             EntryList.Clear();
+
+            if (_descs == null || _descs.Count == 0)
+                return;
 
             // Filter by main type
             List<LSLogMessageDescription> _filteredDescs = _descs.FindAll(x => 

@@ -295,9 +295,8 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 }
                 else
                 {
-                    // .Minutes is only the minutes part, 0..59, not the total. 4000 s is 1 h 6 min
-                    // 40 s and shows as "6 min".
-                    int remainingMinutes = TimeSpan.FromSeconds(backpackClient.remainingSeconds).Minutes;
+                    // The total minutes, whole ones: 4000 s (1 h 6 min 40 s) shows as "66 min".
+                    int remainingMinutes = (int)TimeSpan.FromSeconds(backpackClient.remainingSeconds).TotalMinutes;
                     TimeLeft = remainingMinutes.ToString() + " min";
                 }
 

@@ -24,8 +24,8 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         /// <summary>
         /// The three name arrays come from Enum.GetNames. Each Selected* value is an index into
-        /// them, and it equals the enum value only when the enum values run 0..n-1 in declaration
-        /// order.
+        /// them; IndexOf and ValueAt map it to and from the enum value, whose values need not run
+        /// 0..n-1 (Custom is 99).
         /// </summary>
         public string[] UserPrefabTypes { get => userPrefabTypes; set => SetProperty(ref userPrefabTypes, value); }
         string[] userPrefabTypes;
@@ -50,7 +50,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 SetProperty(ref selectedTrackingType, value);
 
                 // The Motive fields are shown only when Motive tracking is selected.
-                ShowMotive = selectedTrackingType == (int)TrackingType.Motive;
+                ShowMotive = ValueAt(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
             }
         }
         int selectedTrackingType;
@@ -104,7 +104,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
             // The view uses this flag, which is false while an application runs.
             NoApplicationRunning = !isApplicationRunning;
             UserPrefabTypes = Enum.GetNames(typeof(UserPrefabType));
-            InputDevices = Enum.GetNames(typeof(InputDevice));
+            InputDevices = Enum.GetNames(typeof(User.InputDevice));
             TrackingTypes = Enum.GetNames(typeof(TrackingType));
 
             // Find runs without the lock that other code takes on this list.
@@ -112,9 +112,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
             if (BackpackClient != null)
             {
-                SelectedUserPrefabType = BackpackClient.unityStartConfig.userPrefabType;
-                SelectedInputDevice = backpackClient.unityStartConfig.inputDevice;
-                SelectedTrackingType = BackpackClient.unityStartConfig.trackingType;
+                SelectedUserPrefabType = IndexOf(typeof(UserPrefabType), BackpackClient.unityStartConfig.userPrefabType);
+                SelectedInputDevice = IndexOf(typeof(User.InputDevice), backpackClient.unityStartConfig.inputDevice);
+                SelectedTrackingType = IndexOf(typeof(TrackingType), BackpackClient.unityStartConfig.trackingType);
 
                 MotiveIP = BackpackClient.unityStartConfig.motiveIP;
                 HmdID = BackpackClient.unityStartConfig.motiveHMDID;
@@ -180,27 +180,44 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 bpClient.unityStartConfig.motiveLeftControllerID = LeftControllerID;
                 bpClient.unityStartConfig.motiveRightControllerID = RightControllerID;
 
-                bpClient.unityStartConfig.userPrefabType = SelectedUserPrefabType;
-                bpClient.unityStartConfig.inputDevice = SelectedInputDevice;
-                bpClient.unityStartConfig.trackingType = SelectedTrackingType;
+                bpClient.unityStartConfig.userPrefabType = ValueAt(typeof(UserPrefabType), SelectedUserPrefabType, bpClient.unityStartConfig.userPrefabType);
+                bpClient.unityStartConfig.inputDevice = ValueAt(typeof(User.InputDevice), SelectedInputDevice, bpClient.unityStartConfig.inputDevice);
+                bpClient.unityStartConfig.trackingType = ValueAt(typeof(TrackingType), SelectedTrackingType, bpClient.unityStartConfig.trackingType);
 
                 // Links the user to the unit by MAC address. If no user matches, only the unit
                 // config is updated.
                 LSUser user = LSUserManager.users.Find((x) => { return x.Info.macAddress == mac; });
                 if (user != null)
                 {
-                    user.Info.userPrefabType = SelectedUserPrefabType;
-                    user.Info.inputDevice = SelectedInputDevice;
-                    user.Info.trackingType = SelectedTrackingType;
+                    user.Info.userPrefabType = bpClient.unityStartConfig.userPrefabType;
+                    user.Info.inputDevice = bpClient.unityStartConfig.inputDevice;
+                    user.Info.trackingType = bpClient.unityStartConfig.trackingType;
                 }
 
-                LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)EventCmdRemoteUI.NOTIFY_REMOTE_USER_CLIENTS_CONFIG_UPDATED, bpClient, bpClient.unityStartConfig);
+                LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.REMOTEBACKPACK_UNITY_STARTCONFIG_CHANGED, bpClient, bpClient.unityStartConfig);
             }
             catch (Exception e)
             {
                 LSConsole.WriteLine("[StartConfigWindow] " + e.Message, ConsoleColor.Red);
             }
 
+        }
+
+        /// <summary>
+        /// The combo box index of an enum value; -1 (nothing selected) for a value the enum lacks.
+        /// </summary>
+        private static int IndexOf(Type enumType, int value)
+        {
+            return Array.IndexOf(Enum.GetValues(enumType), Enum.ToObject(enumType, value));
+        }
+
+        /// <summary>
+        /// The enum value at a combo box index; the fallback when the index selects nothing.
+        /// </summary>
+        private static int ValueAt(Type enumType, int index, int fallback)
+        {
+            Array values = Enum.GetValues(enumType);
+            return index >= 0 && index < values.Length ? (int)values.GetValue(index) : fallback;
         }
     }
 }

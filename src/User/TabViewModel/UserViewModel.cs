@@ -2,6 +2,7 @@ using HolodeckClient.Utils.BaseClasses;
 using HolodeckClient.User.WindowView;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -150,13 +151,13 @@ namespace HolodeckClient.User.TabViewModel
             set { SetProperty(ref user, value); }
         }
 
-        public List<AssetQueueViewModel> AssetQueue
+        public ObservableCollection<AssetQueueViewModel> AssetQueue
         {
             get { return assetQueue; }
             set { SetProperty(ref assetQueue, value); }
         }
 
-        private List<AssetQueueViewModel> assetQueue = new List<AssetQueueViewModel>();
+        private ObservableCollection<AssetQueueViewModel> assetQueue = new ObservableCollection<AssetQueueViewModel>();
 
         private string image;
         private string firstName;

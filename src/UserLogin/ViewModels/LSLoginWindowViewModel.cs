@@ -398,25 +398,25 @@ namespace HolodeckClient.UserLogin.ViewModels
         void LoginUser()
         {
             // The username and password must be non-empty, and no request may already be pending.
-            // CanLogIn is cleared before sending so a second click cannot send twice. It is set
-            // back to true by the success, failure and timeout callbacks.
+            // CanLogIn is cleared when a request is sent so a second click cannot send twice. It
+            // is set back to true by the success, failure and timeout callbacks.
             if (UsernameInput.Equals("") || passwordInput.Equals("") || !CanLogIn)
             {
                 SetLoginValidity(false);
                 return;
             }
-            CanLogIn = false;
 
             if (ConnectionEstablished)
             {
+                CanLogIn = false;
                 LSUserLoginController.LoginUser(IpInput, PortInput, usernameInput, passwordInput, true, LoginUserCallback, SetInvalidLogin, LoginTimeout);
                 LSConsole.WriteLine($"LSLoginWindowViewModel::LoginUser()");
             }
             else
             {
                 // Without a confirmed connection the user is sent back to the server view and a
-                // check is run instead of logging in. That check does not start the login
-                // afterwards.
+                // check is run instead of logging in. No request is pending, so CanLogIn stays
+                // true. That check does not start the login afterwards.
                 ToggleShowServerDomainView.Execute(null);
                 CheckConnectionCommand.Execute(null);
             }

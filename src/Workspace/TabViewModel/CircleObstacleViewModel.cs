@@ -5,6 +5,12 @@ using HolodeckClient.Utils;
 
 namespace HolodeckClient.Workspace.TabViewModel
 {
+    class CircleObstacleData : ObstacleData
+    {
+        public float circleRadius;
+        public float circleHeight;
+    }
+
     public class CircleObstacleViewModel : ObstacleBase
     {
         internal CircleObstacleData circleObstacleData

@@ -1,0 +1,10 @@
+namespace HolodeckClient.Network
+{
+    /// <summary>
+    /// Events of LSModule.CONNECTION_CONTROLLER.
+    /// </summary>
+    public enum LSConnectionControllerEvent
+    {
+        DISCONNECT = 0,
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HolodeckClient.UserLogin.Views.Logout
+{
+    public partial class ContinueUnverifiedView : UserControl
+    {
+        public ContinueUnverifiedView()
+        {
+            InitializeComponent();
+        }
+    }
+}
