@@ -181,6 +181,11 @@ namespace HolodeckClient.Conferencing
             LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.SET_HOST_LICENSE_INFO, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
         }
 
+        private static void PhotonResponseAction(ExitGames.Client.Photon.EventData obj)
+        {
+            LSConsole.WriteLine(obj.ToStringFull(), ConsoleColor.Red);
+        }
+
         internal static void ShowInviteWindow()
         {
             pendingInviteInfo = new InviteInformation
@@ -484,7 +489,7 @@ namespace HolodeckClient.Conferencing
             var app = LSApplicationManager.GetApplication(appID);
             if (app != null)
             {
-                LSApplicationManager.StartApplication(app, roomName, "join", "");
+                LSApplicationManager.StartApplication(app, roomName, "join");
             }
             else
             {

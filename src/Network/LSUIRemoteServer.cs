@@ -371,6 +371,7 @@ namespace HolodeckClient.Network
                             break;
 
                         case LSApplicationEvent.SET_TOKEN:
+                        case LSApplicationEvent.TOKEN_SUCCESSFULL_REFRESHED:
                         case LSApplicationEvent.SET_LOCAL_USER:
                             try
                             {
@@ -401,6 +402,8 @@ namespace HolodeckClient.Network
                         case Conferencing.LSPhotonEvents.LOG:
                         case Conferencing.LSPhotonEvents.ERROR:
                         case Conferencing.LSPhotonEvents.SET_HOST_LICENSE_INFO:
+                        case Conferencing.LSPhotonEvents.LEAVE_ROOM:
+                        case Conferencing.LSPhotonEvents.CLOSE_SESSION:
                             try
                             {
                                 LSConnectionDescription description = connections.Find(x => x.isHost);
