@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using HolodeckClient.Asset;
 using HolodeckClient.User;
@@ -65,14 +64,14 @@ namespace HolodeckClient.Tests
         /// <summary>
         /// Answers one HTTPS request on 127.0.0.1 with the body and hands back the request line and headers it read.
         /// </summary>
-        private static Task<string> ServeOnce(TcpListener listener, string body)
+        private static Task<string> ServeOnce(TcpListener listener, X509Certificate2 certificate, string body)
         {
             return Task.Run(() =>
             {
                 using (TcpClient client = listener.AcceptTcpClient())
                 using (SslStream ssl = new SslStream(client.GetStream()))
                 {
-                    ssl.AuthenticateAsServer(new X509Certificate2(Convert.FromBase64String(TestCertificate), ""));
+                    ssl.AuthenticateAsServer(certificate);
                     StringBuilder request = new StringBuilder();
                     StreamReader reader = new StreamReader(ssl);
                     string line;
@@ -89,16 +88,19 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
-        public void RefreshAssets_ParsesTheWebServersAssetList()
+        public async Task RefreshAssets_ParsesTheWebServersAssetList()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             string ip = LSSettings.WebserverIP;
             int port = LSSettings.WebserverHttpsPort;
             LSUser user = LSUserManager.localUser;
-            List<LSAsset> received = null;
-            ManualResetEventSlim done = new ManualResetEventSlim();
-            LSAssetManager.AssetsDBChanged onAssets = list => { received = list; done.Set(); };
+            TaskCompletionSource<List<LSAsset>> handedOn = new TaskCompletionSource<List<LSAsset>>();
+            LSAssetManager.AssetsDBChanged onAssets = list => handedOn.TrySetResult(list);
+            X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(TestCertificate), "");
+            RemoteCertificateValidationCallback validation = ServicePointManager.ServerCertificateValidationCallback;
+            // The web server's certificate is trusted by the machine; here only the test's own one is accepted.
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => cert != null && cert.GetCertHashString() == certificate.GetCertHashString();
             try
             {
                 LSSettings.WebserverIP = "127.0.0.1";
@@ -107,14 +109,16 @@ namespace HolodeckClient.Tests
                 LSUserManager.localUser.AssignToken("asset-token");
                 LSAssetManager.Initialize();
                 LSAssetManager.assetsDBChangedListener += onAssets;
-                Task<string> served = ServeOnce(listener, AssetListJson);
+                Task<string> served = ServeOnce(listener, certificate, AssetListJson);
 
                 LSAssetManager.RefreshAssets();
 
-                Assert.True(served.Wait(10000), "the asset list was not requested");
-                Assert.StartsWith("GET /assets ", served.Result);
-                Assert.True(done.Wait(10000), "the asset list was not handed on");
-                Assert.Equal(2, received.Count);
+                Assert.True(await Task.WhenAny(served, Task.Delay(10000)) == served, "the asset list was not requested");
+                string request = await served;
+                Assert.StartsWith("GET /assets ", request);
+                Assert.Contains("asset-token", request);
+                Assert.True(await Task.WhenAny(handedOn.Task, Task.Delay(10000)) == handedOn.Task, "the asset list was not handed on");
+                Assert.Equal(2, (await handedOn.Task).Count);
                 LSAsset chair = LSAssetManager.GetAsset("b-1");
                 Assert.Equal("Chair", chair.Description.DisplayName);
                 Assert.Equal(LSAssetType.TRACKED, chair.Description.RootType);
@@ -134,6 +138,7 @@ namespace HolodeckClient.Tests
             {
                 LSAssetManager.assetsDBChangedListener -= onAssets;
                 LSAssetManager.Destroy();
+                ServicePointManager.ServerCertificateValidationCallback = validation;
                 LSUserManager.localUser = user;
                 LSSettings.WebserverIP = ip;
                 LSSettings.WebserverHttpsPort = port;
@@ -142,7 +147,7 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
-        public void RefreshAssets_WithoutATokenSendsNothing()
+        public async Task RefreshAssets_WithoutATokenSendsNothing()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -158,7 +163,7 @@ namespace HolodeckClient.Tests
                 LSAssetManager.RefreshAssets();
 
                 Task<TcpClient> accept = listener.AcceptTcpClientAsync();
-                Assert.False(accept.Wait(1000));
+                Assert.NotSame(accept, await Task.WhenAny(accept, Task.Delay(1000)));
             }
             finally
             {
