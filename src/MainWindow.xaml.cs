@@ -107,7 +107,13 @@ namespace HolodeckClient
             else
             {
                 loginWindow = new LSLoginWindow { Owner = this, DataContext = new LSLoginWindowViewModel() };
-                loginWindow.Closed += (s, e) => loginWindow = null;
+                loginWindow.Closed += (s, e) =>
+                {
+                    loginWindow = null;
+                    // Closed without a login: nothing is left to show, so quit as its Quit button does.
+                    if (!viewModel.ShowMainWindow)
+                        Application.Current.Shutdown();
+                };
                 loginWindow.Show();
             }
         }

@@ -455,6 +455,25 @@ namespace HolodeckClient.Network
                             break;
                     }
                     break;
+                case LSModule.REMOTE_UI:
+                    // A saved workspace (Workspace tab, viewer lobby) is announced to every application, as the obstacles are sent.
+                    if (_internalEvent == (int)LSRemoteUIEvent.WORKSPACE_CHANGED)
+                    {
+                        try
+                        {
+                            LSNetworkPackage package = new LSNetworkPackage(_module, _internalEvent);
+                            package.SerializeData(_data);
+                            for (int i = 0; i < connections.Count; ++i)
+                            {
+                                connections[i].connection.SendObject("LSUIEvent", package);
+                            }
+                        }
+                        catch (NetworkCommsDotNet.CommsException e)
+                        {
+                            LSConsole.WriteLine(e.Message, ConsoleColor.Red);
+                        }
+                    }
+                    break;
             }
         }
 

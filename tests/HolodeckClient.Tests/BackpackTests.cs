@@ -141,6 +141,33 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
+        public void SetupDialogMapsComboIndexAndEnumValueBothWays()
+        {
+            BackpackClient client = new BackpackClient(null, Info("Setup", 1));
+            client.unityStartConfig.userPrefabType = (int)User.UserPrefabType.Custom;
+            client.unityStartConfig.trackingType = (int)User.TrackingType.OptiTrack;
+            lock (LSRemoteBackpackManager.backpackClients)
+                LSRemoteBackpackManager.backpackClients.Add(client);
+            try
+            {
+                var dialog = new RemoteBackpack.ViewModels.BackpackConfigWindowViewModel();
+                dialog.Initialize("Setup-mac", false);
+                Assert.Equal("Custom", dialog.UserPrefabTypes[dialog.SelectedUserPrefabType]);
+                Assert.True(dialog.ShowMotive);
+
+                dialog.SelectedInputDevice = Array.IndexOf(dialog.InputDevices, "Custom");
+                dialog.SaveCommand.Execute(null);
+                Assert.Equal((int)User.InputDevice.Custom, client.unityStartConfig.inputDevice);
+                Assert.Equal((int)User.UserPrefabType.Custom, client.unityStartConfig.userPrefabType);
+            }
+            finally
+            {
+                lock (LSRemoteBackpackManager.backpackClients)
+                    LSRemoteBackpackManager.backpackClients.Remove(client);
+            }
+        }
+
+        [Fact]
         public void BackpackWithOldVersionIsRejected()
         {
             using (FakeBackpack backpack = new FakeBackpack())

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using HolodeckClient.Conferencing;
 using Newtonsoft.Json;
 using SharedClasses.Utils;
@@ -71,6 +72,24 @@ namespace HolodeckClient.Tests
             Assert.Equal(unique, room.UniqueName);
             Assert.Equal("2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b", room.HashedPassword);
             Assert.Equal("2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b", room.CustomProperties[((int)RoomProperties.PASSWORD).ToString()]);
+        }
+
+        [Fact]
+        public void Disconnect_ReportsDisconnectingNotConnected()
+        {
+            var states = new List<LSPhotonConnectionState>();
+            LSConferencingManager.PhotonConnectionChanged listener = s => states.Add(s);
+            LSConferencingManager.connectionChangedListener += listener;
+            try
+            {
+                LSConferencingManager.Disconnect();
+            }
+            finally
+            {
+                LSConferencingManager.connectionChangedListener -= listener;
+            }
+
+            Assert.Equal(LSPhotonConnectionState.DISCONNECTING, states[0]);
         }
 
         [Fact]

@@ -265,6 +265,10 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
         {
             BackpackClientID = backpackClient.ID;
             RunningAppID = "";
+
+            // The server list may have arrived before this backpack connected.
+            if (LSApplicationManager.serverApplications != null)
+                OnWebApplicationsChanged(LSApplicationManager.serverApplications);
         }
 
         internal void Destroy()

@@ -29,15 +29,16 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         public RemoteBackpackManagerViewModel()
         {
+            // Subscribed first, so a backpack that connects meanwhile is not missed (OnBackpackClientAdded skips doubles).
+            LSRemoteBackpackManager.backpackClientAddedDelegate += OnBackpackClientAdded;
+            LSRemoteBackpackManager.backpackClientRemovedDelegate += OnBackpackClientRemoved;
+            LSRemoteBackpackManager.backpackClientChangedDelegate += OnBackpackClientChanged;
+
             lock (LSRemoteBackpackManager.backpackClients)
             {
                 foreach (BackpackClient backpackClient in LSRemoteBackpackManager.backpackClients)
                     Add(backpackClient);
             }
-
-            LSRemoteBackpackManager.backpackClientAddedDelegate += OnBackpackClientAdded;
-            LSRemoteBackpackManager.backpackClientRemovedDelegate += OnBackpackClientRemoved;
-            LSRemoteBackpackManager.backpackClientChangedDelegate += OnBackpackClientChanged;
         }
 
         public void Destroy()
