@@ -138,7 +138,7 @@ namespace HolodeckClient.Configuration
                 this.SetProperty(ref selectedTrackingType, value);
                 // The combo lists the names in Enum.GetValues order, so the index is mapped to its
                 // value (Custom is 99, not its index).
-                ShowMotive = ValueAtIndex(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
+                ShowMotive = EnumExtensions.ValueAtIndex(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
             }
         }
 
@@ -323,9 +323,9 @@ namespace HolodeckClient.Configuration
             InputDevices = Enum.GetNames(typeof(HolodeckClient.User.InputDevice));
             TrackingTypes = Enum.GetNames(typeof(TrackingType));
             // Set the values to the saved ones
-            SelectedUserPrefabType = IndexOfValue(typeof(UserPrefabType), LSSettings.UserPrefabType);
-            SelectedInputDevice = IndexOfValue(typeof(HolodeckClient.User.InputDevice), LSSettings.InputDevice);
-            SelectedTrackingType = IndexOfValue(typeof(TrackingType), LSSettings.TrackingType);
+            SelectedUserPrefabType = EnumExtensions.IndexOfValue(typeof(UserPrefabType), LSSettings.UserPrefabType);
+            SelectedInputDevice = EnumExtensions.IndexOfValue(typeof(HolodeckClient.User.InputDevice), LSSettings.InputDevice);
+            SelectedTrackingType = EnumExtensions.IndexOfValue(typeof(TrackingType), LSSettings.TrackingType);
             CachingTypes                    = Enum.GetNames(typeof(CachingType));
             // Underscores in the enum names become spaces for display. The order matches timeVals,
             // because GetNames and GetValues both sort by value.
@@ -401,9 +401,9 @@ namespace HolodeckClient.Configuration
 
             LSSettings.CachingType = SelectedCachingType;
 
-            LSSettings.UserPrefabType = ValueAtIndex(typeof(UserPrefabType), SelectedUserPrefabType, LSSettings.defaultUserPrefabType);
-            LSSettings.InputDevice = ValueAtIndex(typeof(HolodeckClient.User.InputDevice), SelectedInputDevice, LSSettings.defaultInputDevice);
-            LSSettings.TrackingType = ValueAtIndex(typeof(TrackingType), SelectedTrackingType, LSSettings.defaultTrackingType);
+            LSSettings.UserPrefabType = EnumExtensions.ValueAtIndex(typeof(UserPrefabType), SelectedUserPrefabType, LSSettings.defaultUserPrefabType);
+            LSSettings.InputDevice = EnumExtensions.ValueAtIndex(typeof(HolodeckClient.User.InputDevice), SelectedInputDevice, LSSettings.defaultInputDevice);
+            LSSettings.TrackingType = EnumExtensions.ValueAtIndex(typeof(TrackingType), SelectedTrackingType, LSSettings.defaultTrackingType);
 
             LSSettings.VRAppsPath = VRAppsPath;
             // The backing field holds the current value (read in the constructor, kept by the
@@ -419,23 +419,6 @@ namespace HolodeckClient.Configuration
             LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Configurations applied");
 
             RequestClose?.Invoke(null, null);
-        }
-
-        /// <summary>
-        /// Combo index of a stored enum value, -1 when the enum has no such value.
-        /// </summary>
-        private static int IndexOfValue(Type enumType, int value)
-        {
-            return Array.IndexOf(Enum.GetValues(enumType), Enum.ToObject(enumType, value));
-        }
-
-        /// <summary>
-        /// Enum value at a combo index, defaultValue when the index selects nothing.
-        /// </summary>
-        private static int ValueAtIndex(Type enumType, int index, int defaultValue)
-        {
-            Array values = Enum.GetValues(enumType);
-            return index >= 0 && index < values.Length ? Convert.ToInt32(values.GetValue(index)) : defaultValue;
         }
 
         /// <summary>

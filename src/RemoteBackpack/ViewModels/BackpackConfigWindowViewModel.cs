@@ -24,7 +24,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         /// <summary>
         /// The three name arrays come from Enum.GetNames. Each Selected* value is an index into
-        /// them; IndexOf and ValueAt map it to and from the enum value, whose values need not run
+        /// them; EnumExtensions.IndexOfValue and ValueAtIndex map it to and from the enum value, whose values need not run
         /// 0..n-1 (Custom is 99).
         /// </summary>
         public string[] UserPrefabTypes { get => userPrefabTypes; set => SetProperty(ref userPrefabTypes, value); }
@@ -50,7 +50,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 SetProperty(ref selectedTrackingType, value);
 
                 // The Motive fields are shown only when Motive tracking is selected.
-                ShowMotive = ValueAt(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
+                ShowMotive = EnumExtensions.ValueAtIndex(typeof(TrackingType), selectedTrackingType, -1) == (int)TrackingType.OptiTrack;
             }
         }
         int selectedTrackingType;
@@ -112,9 +112,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
             if (BackpackClient != null)
             {
-                SelectedUserPrefabType = IndexOf(typeof(UserPrefabType), BackpackClient.unityStartConfig.userPrefabType);
-                SelectedInputDevice = IndexOf(typeof(User.InputDevice), backpackClient.unityStartConfig.inputDevice);
-                SelectedTrackingType = IndexOf(typeof(TrackingType), BackpackClient.unityStartConfig.trackingType);
+                SelectedUserPrefabType = EnumExtensions.IndexOfValue(typeof(UserPrefabType), BackpackClient.unityStartConfig.userPrefabType);
+                SelectedInputDevice = EnumExtensions.IndexOfValue(typeof(User.InputDevice), backpackClient.unityStartConfig.inputDevice);
+                SelectedTrackingType = EnumExtensions.IndexOfValue(typeof(TrackingType), BackpackClient.unityStartConfig.trackingType);
 
                 MotiveIP = BackpackClient.unityStartConfig.motiveIP;
                 HmdID = BackpackClient.unityStartConfig.motiveHMDID;
@@ -180,9 +180,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 bpClient.unityStartConfig.motiveLeftControllerID = LeftControllerID;
                 bpClient.unityStartConfig.motiveRightControllerID = RightControllerID;
 
-                bpClient.unityStartConfig.userPrefabType = ValueAt(typeof(UserPrefabType), SelectedUserPrefabType, bpClient.unityStartConfig.userPrefabType);
-                bpClient.unityStartConfig.inputDevice = ValueAt(typeof(User.InputDevice), SelectedInputDevice, bpClient.unityStartConfig.inputDevice);
-                bpClient.unityStartConfig.trackingType = ValueAt(typeof(TrackingType), SelectedTrackingType, bpClient.unityStartConfig.trackingType);
+                bpClient.unityStartConfig.userPrefabType = EnumExtensions.ValueAtIndex(typeof(UserPrefabType), SelectedUserPrefabType, bpClient.unityStartConfig.userPrefabType);
+                bpClient.unityStartConfig.inputDevice = EnumExtensions.ValueAtIndex(typeof(User.InputDevice), SelectedInputDevice, bpClient.unityStartConfig.inputDevice);
+                bpClient.unityStartConfig.trackingType = EnumExtensions.ValueAtIndex(typeof(TrackingType), SelectedTrackingType, bpClient.unityStartConfig.trackingType);
 
                 // Links the user to the unit by MAC address. If no user matches, only the unit
                 // config is updated.
@@ -203,21 +203,5 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         }
 
-        /// <summary>
-        /// The combo box index of an enum value; -1 (nothing selected) for a value the enum lacks.
-        /// </summary>
-        private static int IndexOf(Type enumType, int value)
-        {
-            return Array.IndexOf(Enum.GetValues(enumType), Enum.ToObject(enumType, value));
-        }
-
-        /// <summary>
-        /// The enum value at a combo box index; the fallback when the index selects nothing.
-        /// </summary>
-        private static int ValueAt(Type enumType, int index, int fallback)
-        {
-            Array values = Enum.GetValues(enumType);
-            return index >= 0 && index < values.Length ? (int)values.GetValue(index) : fallback;
-        }
     }
 }
