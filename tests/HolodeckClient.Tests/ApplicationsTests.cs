@@ -31,14 +31,6 @@ namespace HolodeckClient.Tests
             Directory.Delete(folder, true);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>
         /// Serves one request with the given status and body; returns the Authorization header it received.
@@ -77,7 +69,7 @@ namespace HolodeckClient.Tests
         public async Task DownloadManager_StoresTheFileSendsTheTokenAndReportsProgress()
         {
             byte[] body = Enumerable.Range(0, 300000).Select(i => (byte)i).ToArray();
-            int port = FreePort();
+            int port = TestWebServer.FreePort();
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -98,7 +90,7 @@ namespace HolodeckClient.Tests
         [Fact]
         public void DownloadManager_ReportsFailureAndKeepsNoFileOnNotFound()
         {
-            int port = FreePort();
+            int port = TestWebServer.FreePort();
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");

@@ -25,14 +25,6 @@ namespace HolodeckClient.Tests
             return dir;
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         [Fact]
         public void ConfigManager_ReadsConfigFileValuesIntact()
@@ -74,7 +66,7 @@ namespace HolodeckClient.Tests
         [Fact]
         public async Task Http_SendRequest_HandsTheReplyToListenersWithTheRequestedUrl()
         {
-            int port = FreePort();
+            int port = TestWebServer.FreePort();
             HttpListener server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();
@@ -109,7 +101,7 @@ namespace HolodeckClient.Tests
         [Fact]
         public async Task Http_RefusedPort_ReachesErrorListenerAndGetAsyncFalse()
         {
-            int port = FreePort();
+            int port = TestWebServer.FreePort();
             string url = Http.BuildUri("127.0.0.1", port, false) + "applications";
             TaskCompletionSource<ResponseCode> error = new TaskCompletionSource<ResponseCode>();
             HttpResponseErrorEvent onError = (method, u, message, code) => { if (u == url) error.TrySetResult(code); };

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace HolodeckClient.Tests
 {
     /// <summary>
-    /// A one-request HTTPS server on 127.0.0.1 for the web-server client's tests: the client speaks https only.
+    /// A one-request HTTPS server on 127.0.0.1 for the web-server client's tests (the client speaks https), and free ports.
     /// </summary>
     internal static class TestWebServer
     {
@@ -49,6 +49,18 @@ namespace HolodeckClient.Tests
             "rUBYcM8X6sCDvle0tkot3BmopJAwMTAhMAkGBSsOAwIaBQAEFIqtjwSORl12UU3gvIZvTRwDz3IWBAipdlDq8Njm/gICCAA=";
 
         private static readonly X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(TestCertificate), "");
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>
         /// Answers one request with the body and hands back the request line and headers it read.

@@ -13,15 +13,6 @@ namespace HolodeckClient.Tests
     /// </summary>
     public class UserTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public async Task CheckConnectionAsync_IsTrueWhenTheServerAnswersTryconnection()
         {
@@ -56,7 +47,7 @@ namespace HolodeckClient.Tests
             Action failure = () => outcome.TrySetResult("failure");
             Action timeout = () => outcome.TrySetResult("timeout");
 
-            LSUserLoginController.LoginUser("127.0.0.1", FreePort().ToString(), "user", "password", true, success, failure, timeout);
+            LSUserLoginController.LoginUser("127.0.0.1", TestWebServer.FreePort().ToString(), "user", "password", true, success, failure, timeout);
 
             Assert.Same(outcome.Task, await Task.WhenAny(outcome.Task, Task.Delay(TimeSpan.FromSeconds(20))));
             Assert.Equal("timeout", await outcome.Task);
