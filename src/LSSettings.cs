@@ -251,10 +251,10 @@ namespace HolodeckClient
         public static String defaultLocalIP = "127.0.0.1";
         public static String LocalIP
         {
-            // Returns defaultLocalIP every time and does not read what the setter stores.
             get
             {
-                return defaultLocalIP;
+                string ip = Helper.GetLocalIPAddress();
+                return ConfigManager.ReadSetting("LocalIP", String.IsNullOrEmpty(ip) ? defaultLocalIP : ip);
             }
             set
             {

@@ -69,7 +69,6 @@ namespace HolodeckClient
             Application.Current.MainWindow = this;
             viewModel = new MainWindowViewModel();
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
-            DataContext = viewModel;
 
             InitializeComponent();
 
@@ -84,6 +83,7 @@ namespace HolodeckClient
         /// </summary>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            DataContext = viewModel;
             OnShowMainWindowChanged();
         }
 

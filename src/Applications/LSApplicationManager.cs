@@ -636,6 +636,7 @@ namespace HolodeckClient.Applications
                 {
                 }
 
+                LSEventHandler.DispatchLocalEvent(LSModule.APPLICATION, (int)LSApplicationEvent.STOP_HOST);
                 // Must run before runningHostWindowController is cleared below, because
                 // DestroyHostWindowView calls DestroyWindow on it.
                 DestroyHostWindowView();

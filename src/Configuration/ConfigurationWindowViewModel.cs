@@ -80,7 +80,7 @@ namespace HolodeckClient.Configuration
             set
             {
                 if (this.SetProperty(ref webserverIP, value))
-                    OnPropertyChanged("WebserverIP");
+                    OnPropertyChanged("WebserverURL");
             }
         }
 
@@ -91,7 +91,7 @@ namespace HolodeckClient.Configuration
             set
             {
                 if (this.SetProperty(ref webserverPort, value))
-                    OnPropertyChanged("WebserverPort");
+                    OnPropertyChanged("WebserverURL");
             }
         }
 

@@ -337,7 +337,7 @@ namespace HolodeckClient.User
                     switch ((LSApplicationEvent)_internalEvent)
                     {
                         case LSApplicationEvent.LOGIN_DONE:
-                            if (localUser.Token == null)
+                            if (string.IsNullOrEmpty(localUser.Token))
                                 LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Logged in as Guest: " + localUser.Info.firstname + " " + localUser.Info.lastname);
                             else
                                 LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Logged in as: " + localUser.Info.firstname + " " + localUser.Info.lastname);

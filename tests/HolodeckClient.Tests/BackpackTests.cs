@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using HolodeckClient.RemoteBackpack;
+using HolodeckClient.Utils;
 using NetworkCommsDotNet;
 using NetworkCommsDotNet.Connections.TCP;
 using Newtonsoft.Json;
@@ -26,9 +27,9 @@ namespace HolodeckClient.Tests
             string dir = Path.Combine(Path.GetTempPath(), "bp-" + Guid.NewGuid().ToString("N"));
             try
             {
-                BackpackConfig.SaveBackpackConfig(dir, BackpackConfig.CreateBackpackConfig("192.168.1.20", LSRemoteBackpackManager.SERVER_PORT), false);
+                BackpackConfig.SaveBackpackConfig(dir, BackpackConfig.CreateBackpackConfig(LSSettings.LocalIP, LSRemoteBackpackManager.SERVER_PORT), false);
 
-                Assert.Equal(new[] { "[General]", "hccIP = 192.168.1.20", "hccPort = 9011" },
+                Assert.Equal(new[] { "[General]", "hccIP = " + Helper.GetLocalIPAddress(), "hccPort = 9011" },
                     File.ReadAllLines(Path.Combine(dir, "RemoteUserConfig.cfg")));
             }
             finally

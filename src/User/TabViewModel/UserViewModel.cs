@@ -575,8 +575,7 @@ namespace HolodeckClient.User.TabViewModel
 
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                int.Parse(_data[1].ToString());
-                                JsonConvert.DeserializeObject<string[]>(_data[2].ToString());
+                                CreateAssetQueueItems(int.Parse(_data[1].ToString()), JsonConvert.DeserializeObject<string[]>(_data[2].ToString()));
                             }));
                             break;
                         }
@@ -585,8 +584,8 @@ namespace HolodeckClient.User.TabViewModel
         }
 
         /// <summary>
-        /// Adds "Waiting" entries for bundles not yet in the queue. The first unknown asset stops
-        /// the loop, so the bundles after it are not added. queueCount is not read.
+        /// Adds "Waiting" entries for bundles not yet in the queue. An unknown asset is skipped.
+        /// queueCount is not read.
         /// </summary>
         private void CreateAssetQueueItems(int queueCount, string[] bundleIDs)
         {
@@ -600,7 +599,7 @@ namespace HolodeckClient.User.TabViewModel
                         if (assetBundle == null)
                         {
                             Console.WriteLine("ERROR in CreateAssetQueueItems: assetBundle is null");
-                            return;
+                            continue;
                         }
 
                         AssetQueueViewModel assetQueueViewModel = new AssetQueueViewModel(bundleIDs[i], assetBundle.Description.DisplayName);
