@@ -181,8 +181,8 @@ namespace HolodeckClient
         }
 
         /// <summary>
-        /// Throws if CenterLayout has not been set by a constructor yet. CenterLayoutGrid has the
-        /// columns 0 (tabs), 1 (splitter) and 2 (application manager or hosted application).
+        /// Throws if CenterLayout has not been set by a constructor yet, or if the index is out of
+        /// range.
         /// </summary>
         public static double GetCenterLayoutViewWidth(int columnIdx)
         {
@@ -190,8 +190,8 @@ namespace HolodeckClient
         }
 
         /// <summary>
-        /// CenterLayoutGrid declares no rows; the hosted application's height is read from row 0
-        /// of MainLayoutGrid (LSApplicationManager.GetHostWindowViewHeight).
+        /// CenterLayoutGrid declares no rows in its XAML, so any index here goes past the end of
+        /// RowDefinitions and throws.
         /// </summary>
         public static double GetCenterLayoutViewHeight(int rowIdx)
         {

@@ -1,4 +1,4 @@
-// Replacement for the NetworkCommsDotNet library (not served by any package registry here).
+// Replacement for the NetworkCommsDotNet library.
 // A small working transport over real TCP sockets with only the members HolodeckClient calls.
 // Wire format (its own, not NetworkComms' original): each packet is two length-prefixed UTF-8 strings
 // (System.IO.BinaryWriter.Write(string)): the packet-type string, then the object serialized with Newtonsoft.Json.

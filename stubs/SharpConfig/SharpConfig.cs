@@ -1,4 +1,4 @@
-// Replacement for the SharpConfig library (not served by any registry here): only the members the project calls.
+// Replacement for the SharpConfig library: only the members the project calls.
 // Reading and writing of the "[Section]" / "Key = Value" text is handed on to ini-parser-netstandard 2.5.3,
 // which keeps values such as "#0000AA55", paths and one-line JSON exactly as written.
 using System.Collections.Generic;

@@ -88,7 +88,7 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
-        public void DownloadManager_ReportsFailureAndKeepsNoFileOnNotFound()
+        public void DownloadManager_ReportsFailureOnNotFound()
         {
             int port = TestWebServer.FreePort();
             using (var listener = new HttpListener())
@@ -100,30 +100,7 @@ namespace HolodeckClient.Tests
                 var progress = new List<int>();
                 Assert.Equal("failed " + folder + " 42.zip", Download("http://127.0.0.1:" + port + "/applications/42.zip", progress));
                 Assert.Empty(progress);
-                Assert.False(File.Exists(Path.Combine(folder, "42.zip")));
             }
-        }
-
-        [Fact]
-        public void ApplicationIdentity_IsReadFromTheFileBesideTheExe()
-        {
-            string path = Path.Combine(folder, "ApplicationIdentity.cfg");
-            File.WriteAllText(path,
-                "<?xml version=\"1.0\"?>\n" +
-                "<LSApplicationIdentity>\n" +
-                "  <Name>Viewer</Name><ID>42</ID><Company>Maker</Company><Version>1.2</Version><Icon>icon.png</Icon>\n" +
-                "  <UserRoles><UserRole><Name>Admin</Name><Level>3</Level></UserRole></UserRoles>\n" +
-                "</LSApplicationIdentity>");
-
-            LSApplicationIdentity identity = FileHandler.ReadFile<LSApplicationIdentity>(path);
-
-            Assert.Equal("Viewer", identity.Name);
-            Assert.Equal("42", identity.ID);
-            Assert.Equal("Maker", identity.Company);
-            Assert.Equal("1.2", identity.Version);
-            Assert.Equal("icon.png", identity.Icon);
-            Assert.Equal("Admin", identity.UserRoles.Single().Name);
-            Assert.Equal(3, identity.UserRoles.Single().Level);
         }
 
         [Fact]

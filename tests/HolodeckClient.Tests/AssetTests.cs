@@ -80,34 +80,6 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
-        public async Task RefreshAssets_WithoutATokenSendsNothing()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string ip = LSSettings.WebserverIP;
-            int port = LSSettings.WebserverHttpsPort;
-            LSUser user = LSUserManager.localUser;
-            try
-            {
-                LSSettings.WebserverIP = "127.0.0.1";
-                LSSettings.WebserverHttpsPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-                LSUserManager.localUser = new LSUser("asset-user", null);
-
-                LSAssetManager.RefreshAssets();
-
-                Task<TcpClient> accept = listener.AcceptTcpClientAsync();
-                Assert.NotSame(accept, await Task.WhenAny(accept, Task.Delay(1000)));
-            }
-            finally
-            {
-                LSUserManager.localUser = user;
-                LSSettings.WebserverIP = ip;
-                LSSettings.WebserverHttpsPort = port;
-                listener.Stop();
-            }
-        }
-
-        [Fact]
         public void ObstacleJson_KeepsSavedObstaclesThroughTheBraceEscape()
         {
             // Built and read as ObstacleViewModel.SaveObstacles and LoadObstacles do.

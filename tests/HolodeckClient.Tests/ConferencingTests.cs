@@ -69,9 +69,14 @@ namespace HolodeckClient.Tests
 
             Assert.Equal("Design Review", room.Name);
             Assert.Equal("Design Review", RoomDescription.ConvertRoomname(unique));
+            Assert.Equal("Design Review", RoomDescription.ConvertRoomname("Design Review"));
             Assert.Equal(unique, room.UniqueName);
             Assert.Equal("2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b", room.HashedPassword);
             Assert.Equal("2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b", room.CustomProperties[((int)RoomProperties.PASSWORD).ToString()]);
+
+            // A blank password means an open room.
+            room.Password = "   ";
+            Assert.Equal("", room.HashedPassword);
         }
 
         [Fact]
@@ -90,18 +95,6 @@ namespace HolodeckClient.Tests
             }
 
             Assert.Equal(LSPhotonConnectionState.DISCONNECTING, states[0]);
-        }
-
-        [Fact]
-        public void PlainRoomName_StaysAndEmptyPasswordMeansOpenRoom()
-        {
-            var room = new RoomDescription { Name = "Design Review", CustomProperties = new Hashtable() };
-            Assert.Equal("", room.HashedPassword);
-
-            room.Password = "   ";
-
-            Assert.Equal("Design Review", room.Name);
-            Assert.Equal("", room.HashedPassword);
         }
     }
 }

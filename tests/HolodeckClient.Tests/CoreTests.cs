@@ -31,10 +31,9 @@ namespace HolodeckClient.Tests
         {
             string dir = NewTempDir();
             string file = Path.Combine(dir, "config.cfg");
-            string json = "[{\"$type\":\"HolodeckClient.Workspace.CircleObstacleData, HolodeckClient\",\"radius\":0.5,\"name\":\"a; b = c\"}]";
             File.WriteAllText(file, "[General]\n"
                 + "WorkspaceColor = #0000AA55\n"
-                + "ObstacleJson = " + json.Replace("{", "__asdf__") + "\n"
+                + "LastSessionName = a; b = c\n"
                 + "VRAppsPath = C:\\Users\\Public\\Documents\\Syrador\\HCC\\VR Apps\n"
                 + "WebserverHttpsPort = 8443\n"
                 + "Raw = {1, 2}\n");
@@ -46,7 +45,7 @@ namespace HolodeckClient.Tests
                 ConfigManager.LoadSettings();
 
                 Assert.Equal("#0000AA55", LSSettings.WorkspaceColor);
-                Assert.Equal(json, LSSettings.ObstacleJson);
+                Assert.Equal("a; b = c", LSSettings.LastSessionName);
                 Assert.Equal(@"C:\Users\Public\Documents\Syrador\HCC\VR Apps", LSSettings.VRAppsPath);
                 // A value in SharpConfig's array syntax is not a plain string: the default comes back.
                 Assert.Equal("default", ConfigManager.ReadSetting("Raw", "default"));

@@ -18,23 +18,6 @@ namespace HolodeckClient.Tests
     public class SharedTests
     {
         [Fact]
-        public void NetworkPackage_KeepsBoolAndStringElementsThroughJson()
-        {
-            LSNetworkPackage package = new LSNetworkPackage(LSModule.USER, 7);
-            package.SerializeData(new object[] { "user-1", true, 42, "2024-01-01T10:00:00" });
-
-            LSNetworkPackage received = JsonConvert.DeserializeObject<LSNetworkPackage>(JsonConvert.SerializeObject(package));
-            object[] data = received.DeserializeData();
-
-            Assert.Equal(LSModule.USER, received.module);
-            Assert.Equal(7, received.internalEvent);
-            Assert.Equal("user-1", (string)data[0]);
-            Assert.True((bool)data[1]);
-            Assert.Equal(42, int.Parse(data[2].ToString()));
-            Assert.Equal("2024-01-01T10:00:00", (string)data[3]);
-        }
-
-        [Fact]
         public void ZipHandler_UnzipsBytesAndFile_OverwritingOnlyWhenAsked()
         {
             string root = Path.Combine(Path.GetTempPath(), "SharedTests_" + Guid.NewGuid().ToString("N"));

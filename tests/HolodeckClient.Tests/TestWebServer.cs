@@ -15,7 +15,7 @@ namespace HolodeckClient.Tests
     internal static class TestWebServer
     {
         /// <summary>
-        /// Self-signed certificate for CN=127.0.0.1 (PKCS#12, empty password), made once with openssl for these tests.
+        /// Self-signed certificate for CN=127.0.0.1 (PKCS#12, empty password).
         /// </summary>
         private const string TestCertificate =
             "MIIJSQIBAzCCCQ8GCSqGSIb3DQEHAaCCCQAEggj8MIII+DCCA68GCSqGSIb3DQEHBqCCA6AwggOcAgEAMIIDlQYJKoZIhvcNAQcBMBwGCiqGSI" +

@@ -8,7 +8,7 @@ using Xunit;
 namespace HolodeckClient.Tests
 {
     /// <summary>
-    /// Login client (issue 4). The token-refresh response path is not tested: every branch of it
+    /// Login client. The token-refresh response path is not tested: every branch of it
     /// goes through LSEventHandler.DispatchLocalEvent or the logout window, which name WPF types.
     /// </summary>
     public class UserTests

@@ -14,7 +14,8 @@ namespace HolodeckClient.Asset.TabView
 		}
 
 		public void Destroy() {
-			// The AssetManagerViewModel is the DataContext set in the XAML; the closing tab relies on this call.
+			// Throws if the DataContext is not an AssetManagerViewModel, because GetViewModel then
+			// returns null; the closing tab relies on this call.
 			GetViewModel().Destroy();
 		}
 

@@ -202,6 +202,5 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
             }
 
         }
-
     }
 }

@@ -61,7 +61,6 @@ namespace SharedClasses.Utils
             }
             catch (Exception)
             {
-                try { File.Delete(path); } catch (Exception) { }
                 OnFailedDownload?.Invoke(url, folder, fileName);
                 return;
             }
