@@ -381,6 +381,7 @@ namespace HolodeckClient.Conferencing
                 LSEventHandler.remoteEventListener -= OnRemoteEvent;
                 LSEventHandler.localEventListener -= OnLocalEvent;
                 LSApplicationManager.applicationsChangedListener -= OnApplicationsChanged;
+                LSRemoteBackpackManager.remoteUserClientNumberChanged -= LSRemoteBackpackManager_remoteUserClientNumberChanged;
 
                 SystemEvents.PowerModeChanged -= OnPowerChange;
 
@@ -717,7 +718,7 @@ namespace HolodeckClient.Conferencing
         /// </summary>
         internal static void Connect()
         {
-			ConnectionState = LSPhotonConnectionState.DISCONNECTED;
+			ConnectionState = LSPhotonConnectionState.CONNECTING;
 
             PhotonHostingType conferencingHostingType = (PhotonHostingType) LSSettings.PhotonHostingType;
             switch(conferencingHostingType) {

@@ -177,6 +177,11 @@ namespace HolodeckClient.RemoteBackpack
                     tcpConnectionListener.RemoveIncomingPacketHandler(PacketHandler.PacketHandlerID.Command.ToString());
                     tcpConnectionListener.RemoveIncomingPacketHandler(PacketHandler.PacketHandlerID.RemoteDesktopConnectionInfo.ToString());
                     tcpConnectionListener.RemoveIncomingPacketHandler(PacketHandler.PacketHandlerID.UnityStartConfig.ToString());
+                    tcpConnectionListener.RemoveIncomingPacketHandler("BackpackConnected");
+                    tcpConnectionListener.RemoveIncomingPacketHandler(PacketHandler.PacketHandlerID.UpdateGuardian.ToString());
+                    tcpConnectionListener.RemoveIncomingPacketHandler(PacketHandler.PacketHandlerID.ReceiveLogs.ToString());
+                    NetworkCommsDotNet.Connections.Connection.StopListening(tcpConnectionListener);
+                    tcpConnectionListener = null;
                 }
 
                 Event.LSEventHandler.localEventListener                 -= OnLocalEvent;
@@ -502,6 +507,7 @@ namespace HolodeckClient.RemoteBackpack
         {
             if (unityStartConfig != null)
             {
+                backpackClient.unityStartConfig = unityStartConfig;
                 UpdateUnityStartConfig(backpackClient);
                 string args = JsonConvert.SerializeObject(backpackClient.unityStartConfig);
                 if (args != null && args != "")
@@ -725,7 +731,8 @@ namespace HolodeckClient.RemoteBackpack
                 }
 
                 BackpackClient backpackClient = new BackpackClient(connection, incomingObject);
-                backpackClients.Add(backpackClient);
+                lock (backpackClients)
+                    backpackClients.Add(backpackClient);
                 backpackClientAddedDelegate?.Invoke(backpackClient);
 
                 UpdateAllBackpackInfos();
@@ -773,6 +780,8 @@ namespace HolodeckClient.RemoteBackpack
                 return;
 
             BackpackClient backpackClient = GetBackpackClient(connection);
+            if (backpackClient == null)
+                return;
             UpdateBackpackInfo(backpackClient, incomingData);
             backpackClientChangedDelegate?.Invoke(backpackClient);
         }
@@ -782,6 +791,8 @@ namespace HolodeckClient.RemoteBackpack
                 return;
 
             BackpackClient backpackClient = GetBackpackClient(connection);
+            if (backpackClient == null)
+                return;
             UpdatePowerStatusInfo(backpackClient, incomingData);
             backpackClientChangedDelegate?.Invoke(backpackClient);
         }
@@ -804,6 +815,8 @@ namespace HolodeckClient.RemoteBackpack
             if (unityStartConfig != null)
             {
                 BackpackClient backpackClient = GetBackpackClient(connection);
+                if (backpackClient == null)
+                    return;
                 backpackClient.unityStartConfig = unityStartConfig;
                 backpackClientChangedDelegate?.Invoke(backpackClient);
 
@@ -820,6 +833,8 @@ namespace HolodeckClient.RemoteBackpack
                 incomingData = new ApplicationInfo[0];
 
             BackpackClient backpackClient = GetBackpackClient(connection);
+            if (backpackClient == null)
+                return;
             UpdateApplicationInfos(backpackClient, incomingData);
             backpackClientChangedDelegate?.Invoke(backpackClient);
         }

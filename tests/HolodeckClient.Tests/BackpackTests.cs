@@ -157,7 +157,9 @@ namespace HolodeckClient.Tests
                 Assert.True(dialog.ShowMotive);
 
                 dialog.SelectedInputDevice = Array.IndexOf(dialog.InputDevices, "Custom");
+                dialog.MotiveIP = "motive-pc";
                 dialog.SaveCommand.Execute(null);
+                Assert.Equal("motive-pc", client.unityStartConfig.motiveIP);
                 Assert.Equal((int)User.InputDevice.Custom, client.unityStartConfig.inputDevice);
                 Assert.Equal((int)User.UserPrefabType.Custom, client.unityStartConfig.userPrefabType);
             }

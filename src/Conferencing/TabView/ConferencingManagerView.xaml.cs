@@ -48,6 +48,7 @@ namespace HolodeckClient.Conferencing.TabView
         {
             LSConferencingManager.roomJoinedListener -= OnRoomJoined;
             LSConferencingManager.roomLeftListener -= OnRoomLeft;
+            RemoveCurrentChildView();
         }
         #endregion Public Functions
 

@@ -140,6 +140,18 @@ namespace HolodeckClient.Conferencing.TabViewModel
             audioDevices.RegisterEndpointNotificationCallback(this);
         }
 
+        /// <summary>
+        /// Called from the view's Destroy: removes the listeners of the constructor.
+        /// </summary>
+        public new void Destroy()
+        {
+            base.Destroy();
+            LSConferencingManager.roomInfosChangedListener -= OnRoomInfosChanged;
+            LSConferencingManager.connectionChangedListener -= OnConnectionChanged;
+            audioDevices.UnregisterEndpointNotificationCallback(this);
+            audioDevices.Dispose();
+        }
+
         private void RefreshAudioDevices()
         {
             Application.Current.Dispatcher.Invoke(

@@ -144,8 +144,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
             DisableRemoteAccess = new RelayCommand((arg) => { OnDisableRemoteAccess(); });
             SetupCommand = new RelayCommand((arg) => { OnSetup(); });
 
-            // This subscribes to a static event and Destroy never unsubscribes. The manager
-            // therefore keeps every view model alive and calls it on each list change.
+            // This subscribes to a static event; Destroy unsubscribes.
             HolodeckClient.Applications.LSApplicationManager.webserverAplicationsChangedListener += OnWebApplicationsChanged;
         }
 
@@ -192,9 +191,10 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
             if (!LSRemoteBackpackManager.applyOnAll)
             {
-                // Assumes this unit is still registered. If GetBackpackClient returns null,
-                // dereferencing .connection throws.
-                LSRemoteBackpackManager.Send(SharedClasses.Backpack.Interfaces.PacketHandler.PacketHandlerID.DOWNLOAD_APPLICATION, url, LSRemoteBackpackManager.GetBackpackClient(BackpackClientID).connection);
+                // Nothing is sent when this unit is no longer registered.
+                BackpackClient bpClient = LSRemoteBackpackManager.GetBackpackClient(BackpackClientID);
+                if (bpClient != null)
+                    LSRemoteBackpackManager.Send(SharedClasses.Backpack.Interfaces.PacketHandler.PacketHandlerID.DOWNLOAD_APPLICATION, url, bpClient.connection);
             }
             else
             {
@@ -232,7 +232,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
         {
             if (!LSRemoteBackpackManager.applyOnAll)
             {
-                LSRemoteBackpackManager.Send(SharedClasses.Backpack.Interfaces.PacketHandler.PacketHandlerID.GET_LOG, applicationName, LSRemoteBackpackManager.GetBackpackClient(BackpackClientID).connection);
+                BackpackClient bpClient = LSRemoteBackpackManager.GetBackpackClient(BackpackClientID);
+                if (bpClient != null)
+                    LSRemoteBackpackManager.Send(SharedClasses.Backpack.Interfaces.PacketHandler.PacketHandlerID.GET_LOG, applicationName, bpClient.connection);
             }
             else
             {
@@ -273,6 +275,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         internal void Destroy()
         {
+            HolodeckClient.Applications.LSApplicationManager.webserverAplicationsChangedListener -= OnWebApplicationsChanged;
+            for (int i = 0; i < Applications.Count; i++)
+                Applications[i].Destroy();
         }
 
         /// <summary>
@@ -328,9 +333,9 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 {
                     for (int i = 0; i < backpackClient.applicationInfos.Length; i++)
                     {
-                        // Enum.Parse throws on an unknown type name, and that exception aborts the
-                        // rest of the rebuild.
-                        ApplicationType appType = (ApplicationType)Enum.Parse(typeof(ApplicationType), backpackClient.applicationInfos[i].appType);
+                        // An unknown type name is skipped, so the rest of the list is still built.
+                        if (!Enum.TryParse(backpackClient.applicationInfos[i].appType, out ApplicationType appType))
+                            continue;
                         if (appType == ApplicationType.UnityApplication)
                         {
                             ApplicationViewModel avm = new ApplicationViewModel();

@@ -107,8 +107,8 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
             InputDevices = Enum.GetNames(typeof(User.InputDevice));
             TrackingTypes = Enum.GetNames(typeof(TrackingType));
 
-            // Find runs without the lock that other code takes on this list.
-            BackpackClient = LSRemoteBackpackManager.backpackClients.Find((x) => { return x.macAddress == macAddress; });
+            lock (LSRemoteBackpackManager.backpackClients)
+                BackpackClient = LSRemoteBackpackManager.backpackClients.Find((x) => { return x.macAddress == macAddress; });
 
             if (BackpackClient != null)
             {
@@ -174,7 +174,10 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
         {
             try
             {
-                // MotiveIP is never written back, so edits to it are not saved.
+                // The Motive IP is kept in the settings too, because sending the start config fills
+                // it in from there.
+                LSSettings.MotiveIP = MotiveIP;
+                bpClient.unityStartConfig.motiveIP = MotiveIP;
                 bpClient.unityStartConfig.motiveHMDID = HmdID;
                 bpClient.unityStartConfig.motiveBackpackID = BackpackID;
                 bpClient.unityStartConfig.motiveLeftControllerID = LeftControllerID;

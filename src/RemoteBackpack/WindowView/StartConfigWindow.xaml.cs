@@ -48,21 +48,24 @@ namespace HolodeckClient.RemoteBackpack.WindowView
         }
 
         /// <summary>
-        /// Any exception in parsing or sending is logged and the window still closes.
+        /// An ID that is not a whole number keeps the window open and changes nothing. Any
+        /// exception in sending is logged and the window still closes.
         /// </summary>
         private void OnSave(object sender, RoutedEventArgs e)
         {
             try
             {
+                // Empty or non-numeric text, or a value out of int range, is refused before
+                // anything is written.
+                if (!int.TryParse(LSStartConfigWindowModel.Instance.HmdID, out int hmdID) || !int.TryParse(LSStartConfigWindowModel.Instance.BackpackID, out int backpackID)
+                    || !int.TryParse(LSStartConfigWindowModel.Instance.LeftControllerID, out int leftControllerID) || !int.TryParse(LSStartConfigWindowModel.Instance.RightControllerID, out int rightControllerID))
+                    return;
                 LSSettings.MotiveIP = LSStartConfigWindowModel.Instance.MotiveIP;
                 backpackClient.unityStartConfig.motiveIP = LSStartConfigWindowModel.Instance.MotiveIP;
-                // int.Parse throws on empty or non-numeric text, or a value out of int range.
-                // Fields assigned before the failing one keep their new values, and nothing is
-                // sent.
-                backpackClient.unityStartConfig.motiveHMDID = int.Parse(LSStartConfigWindowModel.Instance.HmdID);
-                backpackClient.unityStartConfig.motiveBackpackID = int.Parse(LSStartConfigWindowModel.Instance.BackpackID);
-                backpackClient.unityStartConfig.motiveLeftControllerID = int.Parse(LSStartConfigWindowModel.Instance.LeftControllerID);
-                backpackClient.unityStartConfig.motiveRightControllerID = int.Parse(LSStartConfigWindowModel.Instance.RightControllerID);
+                backpackClient.unityStartConfig.motiveHMDID = hmdID;
+                backpackClient.unityStartConfig.motiveBackpackID = backpackID;
+                backpackClient.unityStartConfig.motiveLeftControllerID = leftControllerID;
+                backpackClient.unityStartConfig.motiveRightControllerID = rightControllerID;
                 backpackClient.unityStartConfig.userPrefabType = LSStartConfigWindowModel.Instance.UserPrefabType;
                 backpackClient.unityStartConfig.inputDevice = LSStartConfigWindowModel.Instance.InputDevice;
                 backpackClient.unityStartConfig.trackingType = LSStartConfigWindowModel.Instance.TrackingType;
@@ -89,11 +92,10 @@ namespace HolodeckClient.RemoteBackpack.WindowView
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            // Allows any number of leading minus signs followed by at least one digit, so "--5"
-            // passes here but fails int.Parse on save.
-            string pattern = "^-*[0-9]+$";
+            // One optional minus sign and at least one digit, within int range, as OnSave needs.
+            string pattern = "^-?[0-9]+$";
 
-            if (CheckValue(textBox.Text, pattern))
+            if (CheckValue(textBox.Text, pattern) && int.TryParse(textBox.Text, out _))
             {
                 // Clears the red mark by setting the border thickness to zero.
                 if (textBox.BorderBrush == Brushes.Red)
