@@ -92,6 +92,7 @@ namespace HolodeckClient.Applications
             try
             {
                 DestroyView();
+                runningHostWindowController = null;
 
                 // Saved before Clear, otherwise the file would be written with an empty list.
                 if (applications != null && applications.Count > 0)
@@ -107,6 +108,7 @@ namespace HolodeckClient.Applications
                 // handlers unsubscribe the ones added in Initialize.
                 LSEventHandler.localEventListener -= new LSLocalEvent(OnLocalEvent);
                 LSEventHandler.remoteEventListener -= new LSRemoteEvent(OnRemoteEvent);
+                Http.responseEventListener -= new HttpResponseEvent(OnHttpResponse);
             }
             catch (Exception)
             {

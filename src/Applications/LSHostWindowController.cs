@@ -279,7 +279,7 @@ namespace HolodeckClient.Applications
             {
                 try
                 {
-                    LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Closed Application " + m_process.ProcessName);
+                    LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Closed Application " + processName);
 
                     m_process.Dispose();
                 }
@@ -288,6 +288,8 @@ namespace HolodeckClient.Applications
                     LSConsole.WriteLine("[LSHostWindowController] " + ex, ConsoleColor.Gray);
                 }
             }
+
+            DestroyWindow(hwnd.Handle);
         }
 
         /// <summary>

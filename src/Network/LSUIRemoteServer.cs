@@ -35,9 +35,10 @@ namespace HolodeckClient.Network
             connections = new List<LSConnectionDescription>();
 
             //Finding open Port by listening on diff. ports.
+            int firstPort = REMOTE_SERVER_PORT;
             for (int i = 0; i < 100; ++i)
             {
-                REMOTE_SERVER_PORT = REMOTE_SERVER_PORT + i;
+                REMOTE_SERVER_PORT = firstPort + i;
                 tcpConnectionListener = LSNetworkCommsManager.CreateTCPConnectionListener(REMOTE_SERVER_PORT);
 
                 if (tcpConnectionListener != null && tcpConnectionListener.IsListening)
@@ -443,7 +444,7 @@ namespace HolodeckClient.Network
                                 }
                                 else if (LSApplicationManager.IsApplicationRunning)
                                 {
-                                    LSConsole.WriteLine("could not find connection! Event: " + ((LSApplicationEvent)_internalEvent).ToString(), ConsoleColor.Red);
+                                    LSConsole.WriteLine("could not find connection! Event: " + ((GARVEMEX.Session.LSSessionEvent)_internalEvent).ToString(), ConsoleColor.Red);
                                 }
                             }
                             catch (NetworkCommsDotNet.CommsException e)

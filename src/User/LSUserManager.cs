@@ -79,6 +79,7 @@ namespace HolodeckClient.User
             {
                 LSEventHandler.localEventListener -= OnLocalEvent;
                 LSEventHandler.remoteEventListener -= OnRemoteEvent;
+                Http.responseEventListener -= ResponseCallback;
             }
             catch (Exception)
             {}
@@ -409,7 +410,8 @@ namespace HolodeckClient.User
 
                                 if (!belongsToBackpack)
                                 {
-                                    AddUser(userId, info);
+                                    if (GetLSUser(userId) == null)
+                                        AddUser(userId, info);
                                     break;
                                 }
 

@@ -203,7 +203,8 @@ namespace HolodeckClient.UserLogin
 							LSEventHandler.DispatchLocalEvent(LSModule.APPLICATION, (int)LSApplicationEvent.TOKEN_SUCCESSFULL_REFRESHED, new object[] { remoteUser, token });
 						}
 					}
-					CreateTokenRefreshTask(userID, registeredUsers[userID], tokenLifetime - refreshBuffer);
+					if (registeredUsers.TryGetValue(userID, out CancellationTokenSource cts))
+						CreateTokenRefreshTask(userID, cts, tokenLifetime - refreshBuffer);
 				}
 				else
 				{

@@ -230,10 +230,10 @@ namespace HolodeckClient.UserLogin
 					{
 						try
 						{
-							var response = (HttpWebResponse)((HttpWebRequest)iar.AsyncState).EndGetResponse(iar);
-							responseAction(response);
+							using (var response = (HttpWebResponse)((HttpWebRequest)iar.AsyncState).EndGetResponse(iar))
+								responseAction(response);
 						}
-						catch (WebException)
+						catch (Exception)
 						{
 							failureAction();
 							LSConsole.WriteLine("Login failed. Please check if your login data is correct", ConsoleColor.Yellow);

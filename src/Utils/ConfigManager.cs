@@ -94,7 +94,11 @@ namespace HolodeckClient.Utils
             }
             catch (Exception e)
             {
+                // An unreadable file is treated like a missing one, so the defaults apply.
                 Console.WriteLine("Error loading app settings: " + e.Message);
+                config = new SharpConfig.Configuration();
+                settings = new Section("General");
+                config.Add(settings);
             }
         }
 

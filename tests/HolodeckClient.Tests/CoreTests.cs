@@ -53,6 +53,12 @@ namespace HolodeckClient.Tests
                 // Listeners compare with BuildUri(ip), requests use the saved port: both must agree.
                 Assert.Equal("https://10.1.2.3:8443/", Http.BuildUri("10.1.2.3"));
                 Assert.Equal(Http.BuildUri("10.1.2.3", LSSettings.WebserverHttpsPort, true), Http.BuildUri("10.1.2.3", true));
+
+                // A file that cannot be read gives the defaults, as a missing one does.
+                File.WriteAllText(file, "[General\nWorkspaceColor = #0000AA55\n");
+                fields[1].SetValue(null, null);
+                fields[2].SetValue(null, null);
+                Assert.Equal("default", ConfigManager.ReadSetting("WorkspaceColor", "default"));
             }
             finally
             {

@@ -40,17 +40,36 @@ namespace HolodeckClient.Tests
         }
 
         [Fact]
-        public async Task LoginUser_ServerRefusingTheConnection_EndsInTheTimeoutCallback()
+        public async Task LoginUser_RefusedConnectionEndsInTheTimeoutCallback_AReplyWithoutUserInfoInTheFailureCallback()
+        {
+            Assert.Equal("timeout", await Login(TestWebServer.FreePort()));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<string> served = TestWebServer.ServeOnce(listener, "{}");
+            try
+            {
+                using (TestWebServer.TrustTestCertificate())
+                    Assert.Equal("failure", await Login(((IPEndPoint)listener.LocalEndpoint).Port));
+                Assert.StartsWith("POST /login ", await served);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private static async Task<string> Login(int port)
         {
             var outcome = new TaskCompletionSource<string>();
             Action success = () => outcome.TrySetResult("success");
             Action failure = () => outcome.TrySetResult("failure");
             Action timeout = () => outcome.TrySetResult("timeout");
 
-            LSUserLoginController.LoginUser("127.0.0.1", TestWebServer.FreePort().ToString(), "user", "password", true, success, failure, timeout);
+            LSUserLoginController.LoginUser("127.0.0.1", port.ToString(), "user", "password", true, success, failure, timeout);
 
             Assert.Same(outcome.Task, await Task.WhenAny(outcome.Task, Task.Delay(TimeSpan.FromSeconds(20))));
-            Assert.Equal("timeout", await outcome.Task);
+            return await outcome.Task;
         }
     }
 }

@@ -188,21 +188,22 @@ namespace HolodeckClient.Applications.TabViewModel
                 if (!didContainExe)
                 {
                     LSEventHandler.DispatchLogEvent(LSLogMessageType.ERROR, "Could not find .exe in downloaded Application folder: " + folder);
+                    LSConferencingManager.waitingForAppDownload = false;
                 }
             }
             else
             {
                 LSEventHandler.DispatchLogEvent(LSLogMessageType.ERROR, "Folder could not be unzipped  " + folder);
+                LSConferencingManager.waitingForAppDownload = false;
             }
         }
 
-        /// <summary>
-        /// Only the installed-apps listener is removed; the web-applications listener stays
-        /// subscribed.
-        /// </summary>
         public void Destroy()
         {
             LSApplicationManager.applicationsChangedListener -= OnApplicationsChanged;
+            LSApplicationManager.webserverAplicationsChangedListener -= OnWebApplicationsChanged;
+            foreach (ApplicationViewModel app in Applications)
+                app.Destroy();
         }
 
         public ObservableCollection<ApplicationViewModel> Applications
@@ -217,6 +218,8 @@ namespace HolodeckClient.Applications.TabViewModel
             {
                 // Rebuilt from scratch on every change; an empty or null application list leaves
                 // the view empty.
+                foreach (ApplicationViewModel app in Applications)
+                    app.Destroy();
                 Applications.Clear();
 
                 if (LSApplicationManager.applications == null || LSApplicationManager.applications.Count == 0)

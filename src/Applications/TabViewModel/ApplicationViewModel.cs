@@ -23,8 +23,7 @@ public class ApplicationViewModel : BindableBase
 
     private bool isNotRunning = true;
     /// <summary>
-    /// Subscribes to a static event that is never removed, so each instance stays alive as long as
-    /// the event handler.
+    /// Subscribes to a static event, which holds this instance until Destroy removes the handler.
     /// </summary>
     public ApplicationViewModel(LSApplication applicationInfo)
     {
@@ -47,6 +46,11 @@ public class ApplicationViewModel : BindableBase
         this.IsRunning = applicationInfo.isRunning;
         this.ID = applicationInfo.ID;
         this.Path = applicationInfo.Path;
+    }
+
+    public void Destroy()
+    {
+        LSEventHandler.localEventListener -= LSEventHandler_localEventListener;
     }
 
     private void LSEventHandler_localEventListener(LSModule _module, int _internalEvent, params object[] _data)

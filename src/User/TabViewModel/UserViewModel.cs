@@ -219,6 +219,8 @@ namespace HolodeckClient.User.TabViewModel
         {
             LSEventHandler.remoteEventListener -= OnRemoteEvent;
             LSEventHandler.localEventListener -= OnLocalEvent;
+            if (User != null)
+                User.PropertyChanged -= User_PropertyChanged;
         }
 
         private void OnSetup()
@@ -356,9 +358,8 @@ namespace HolodeckClient.User.TabViewModel
             }
             if (e.PropertyName == "UserRole")
             {
-                // Going through the Role setter here sends the new level back out, unless it
-                // equals the current one.
-                Role = Roles.Find(x => x.Value == this.User.Info.userRightsLevel);
+                // A role received from the model is shown without sending it back out.
+                SetRoleNoUpdate(this.User);
             }
             if (e.PropertyName == "Workspace")
             {
