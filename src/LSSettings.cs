@@ -512,14 +512,14 @@ namespace HolodeckClient
         /// Defaults are in the same units as the other workspace sizes: length 5.3, width 5.5,
         /// height 2.5.
         /// </summary>
-        public static float defaultWorkspaceLenght = 5.3f;
+        public static float defaultWorkspaceLength = 5.3f;
         public static float WorkspaceLength
         {
             get
             {
                 // float.Parse and ToString both use the current culture. A value written under one
                 // decimal separator may not parse under another.
-                return float.Parse(ConfigManager.ReadSetting("WorkspaceLength", defaultWorkspaceLenght.ToString()));
+                return float.Parse(ConfigManager.ReadSetting("WorkspaceLength", defaultWorkspaceLength.ToString()));
             }
             set
             {

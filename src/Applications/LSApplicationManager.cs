@@ -31,7 +31,7 @@ namespace HolodeckClient.Applications
         
         public static LSTokenRefresh lSTokenRefresh = null;
         public static ApplicationsChanged applicationsChangedListener = null;
-        public static WebserverApplicationsChanged webserverAplicationsChangedListener = null;
+        public static WebserverApplicationsChanged webserverApplicationsChangedListener = null;
         public static ObservableCollection<LSApplication> applications = new ObservableCollection<LSApplication>();
         /// <summary>
         /// Copied into the startup config as micMutedOnStart.
@@ -47,7 +47,7 @@ namespace HolodeckClient.Applications
         public static List<LSServerApplication> serverApplications = new List<LSServerApplication>();
         private const string TEST_ROOM_NAME = "TestRoom";
         private const string COMPANY_APPLICATIONDATA_FOLDER = "Syrador";
-        private const string PRODUKT_APPLICATIONDATA_FOLDER = "Holodeck Control Center";
+        private const string PRODUCT_APPLICATIONDATA_FOLDER = "Holodeck Control Center";
         private const string APPPATH_CONFIG_NAME = "ApplicationInfo.xml";
         private const string APPLICATION_IDENTITY_NAME = "ApplicationIdentity.cfg";
         private const string STARTUP_CONFIG_FILENAME = "startup.ini";
@@ -780,7 +780,7 @@ namespace HolodeckClient.Applications
 
                 // Listeners receive the new list, which may be null when the response body
                 // deserializes to nothing.
-                webserverAplicationsChangedListener?.Invoke(serverApplications);
+                webserverApplicationsChangedListener?.Invoke(serverApplications);
             }
         }
 

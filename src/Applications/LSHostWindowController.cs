@@ -127,7 +127,7 @@ namespace HolodeckClient.Applications
         {
             // WPF sizes are device-independent; MoveWindow needs pixels, e.g. 800 wide at 150%
             // scaling gives 1200, plus one.
-            var dpiScaleFactor = getDpScale();
+            var dpiScaleFactor = GetDpiScale();
 
             MoveWindow(HostWindowPointer, 0, 0, ((int)(e.NewSize.Width * dpiScaleFactor.X)) + 1, ((int)(e.NewSize.Height * dpiScaleFactor.Y)) + 1, false);
         }
@@ -147,7 +147,7 @@ namespace HolodeckClient.Applications
             })));
         }
 
-        private Vector getDpScale()
+        private Vector GetDpiScale()
         {
             // Null before the view is attached to a window; scale then falls back to 1.0.
             var source = PresentationSource.FromVisual(this.HostWindowView);
@@ -164,7 +164,7 @@ namespace HolodeckClient.Applications
 
         protected override HandleRef BuildWindowCore(HandleRef hwndParent)
         {
-            var dpiScaleFactor = getDpScale();
+            var dpiScaleFactor = GetDpiScale();
             
             m_hostWindowPointer = CreateWindowEx(0, "static", "",
                                                   WS_VISIBLE | WS_CHILD | WS_CLIPCHILDREN,

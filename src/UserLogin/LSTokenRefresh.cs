@@ -182,8 +182,8 @@ namespace HolodeckClient.UserLogin
 				var response_obj = Newtonsoft.Json.Linq.JObject.Parse(response);
 				string userID = (string)response_obj["userID"];
 				string token = (string)response_obj["token"];
-				bool isValide = (bool)response_obj["isValide"];
-				LSConsole.WriteLine(DateTime.Now.ToString() + " [LSTokenRefresh] ResponseEventCallback " + userID + ", isValide: " + isValide.ToString(), ConsoleColor.Yellow);
+				bool isValid = (bool)response_obj["isValide"];
+				LSConsole.WriteLine(DateTime.Now.ToString() + " [LSTokenRefresh] ResponseEventCallback " + userID + ", isValide: " + isValid.ToString(), ConsoleColor.Yellow);
 				if (string.IsNullOrEmpty(userID) || string.IsNullOrEmpty(token))
 				{
 					LSConsole.WriteLine(DateTime.Now.ToString() + " [LSTokenRefresh] token refresh received incorrect data", ConsoleColor.Red);
@@ -192,7 +192,7 @@ namespace HolodeckClient.UserLogin
 					return;
 				}
 
-				if (isValide)
+				if (isValid)
 				{
 					//Token is valide => start next refresh in x minutes
 					LSEventHandler.DispatchLocalEvent(LSModule.APPLICATION, (int)LSApplicationEvent.TOKEN_SUCCESSFULL_REFRESHED, new object[] { userID, token });

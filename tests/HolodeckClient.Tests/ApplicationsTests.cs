@@ -56,7 +56,7 @@ namespace HolodeckClient.Tests
             var outcome = new TaskCompletionSource<string>();
             var manager = new DownloadManager();
             manager.OnDownloadProgress += (percent, u, f, file, tags) => { lock (progress) progress.Add(percent); Assert.Equal("app", tags[1]); };
-            manager.OnSucessfullDownload += (u, f, file) => outcome.TrySetResult("success " + f + " " + file);
+            manager.OnSuccessfulDownload += (u, f, file) => outcome.TrySetResult("success " + f + " " + file);
             manager.OnFailedDownload += (u, f, file) => outcome.TrySetResult("failed " + f + " " + file);
 
             manager.DownloadFile(url, "token-1", folder, "42.zip", new object[] { 0, "app" });

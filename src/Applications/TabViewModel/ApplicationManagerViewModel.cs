@@ -32,7 +32,7 @@ namespace HolodeckClient.Applications.TabViewModel
         public ApplicationManagerViewModel()
         {
             LSApplicationManager.applicationsChangedListener += OnApplicationsChanged;
-            LSApplicationManager.webserverAplicationsChangedListener += OnWebApplicationsChanged;
+            LSApplicationManager.webserverApplicationsChangedListener += OnWebApplicationsChanged;
 
             OnApplicationsChanged();
         }
@@ -88,7 +88,7 @@ namespace HolodeckClient.Applications.TabViewModel
 
             var m_downloadManager = new DownloadManager();
 
-            m_downloadManager.OnSucessfullDownload += DownloadManager_OnSucessfullDownload;
+            m_downloadManager.OnSuccessfulDownload += DownloadManager_OnSuccessfulDownload;
             m_downloadManager.OnFailedDownload += DownloadManager_OnFailedDownload;
             m_downloadManager.OnDownloadProgress += DownloadManager_OnDownloadProgress;
 
@@ -125,7 +125,7 @@ namespace HolodeckClient.Applications.TabViewModel
             }
         }
 
-        private static void DownloadManager_OnSucessfullDownload(string url, string folder, string file)
+        private static void DownloadManager_OnSuccessfulDownload(string url, string folder, string file)
         {
             // Extracts into a folder named after the zip inside folder, e.g. "C:\Apps" and "42.zip"
             // give "C:\Apps\42".
@@ -201,7 +201,7 @@ namespace HolodeckClient.Applications.TabViewModel
         public void Destroy()
         {
             LSApplicationManager.applicationsChangedListener -= OnApplicationsChanged;
-            LSApplicationManager.webserverAplicationsChangedListener -= OnWebApplicationsChanged;
+            LSApplicationManager.webserverApplicationsChangedListener -= OnWebApplicationsChanged;
             foreach (ApplicationViewModel app in Applications)
                 app.Destroy();
         }

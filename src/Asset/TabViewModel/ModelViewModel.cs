@@ -178,17 +178,17 @@ namespace HolodeckClient.Asset.TabViewModel
         /// The parameter must exactly match one of the three property names. Any other string does
         /// nothing.
         /// </summary>
-        private void OnChangeDropdown(string propertieName)
+        private void OnChangeDropdown(string propertyName)
         {
-            if (propertieName == "ShowDetails")
+            if (propertyName == "ShowDetails")
             {
                 ShowDetails = !ShowDetails;
             }
-            else if (propertieName == "ShowPrefabs")
+            else if (propertyName == "ShowPrefabs")
             {
                 ShowPrefabs = !ShowPrefabs;
             }
-            else if (propertieName == "ShowInstances")
+            else if (propertyName == "ShowInstances")
             {
                 ShowInstances = !ShowInstances;
             }

@@ -10,7 +10,7 @@ namespace HolodeckClient.Conferencing.RoomLogin
         public event EventHandler<EventArgs> RequestClose;
 
         private string sessionName;
-        private ICommand accentCommand;
+        private ICommand acceptCommand;
         private ICommand denyCommand;
 
         public RoomDescription RoomDescription;
@@ -38,8 +38,8 @@ namespace HolodeckClient.Conferencing.RoomLogin
 
         public ICommand AcceptCommand
         {
-            get { return accentCommand; }
-            set { SetProperty(ref this.accentCommand, value); }
+            get { return acceptCommand; }
+            set { SetProperty(ref this.acceptCommand, value); }
         }
 
         public ICommand DenyCommand

@@ -30,7 +30,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
         private string playerState = "0/10";
 
         // stores the application name
-        private string applicaionName = "ApplicationName";
+        private string applicationName = "ApplicationName";
 
         //stores the applicatoin version
         private string applicationVersion = "AppVersion";
@@ -191,8 +191,8 @@ namespace HolodeckClient.Conferencing.TabViewModel
         /// </summary>
         public string ApplicationName
         {
-            get { return applicaionName; }
-            set { SetProperty(ref applicaionName, value); }
+            get { return applicationName; }
+            set { SetProperty(ref applicationName, value); }
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
             SetupCommand = new RelayCommand((arg) => { OnSetup(); });
 
             // This subscribes to a static event; Destroy unsubscribes.
-            HolodeckClient.Applications.LSApplicationManager.webserverAplicationsChangedListener += OnWebApplicationsChanged;
+            HolodeckClient.Applications.LSApplicationManager.webserverApplicationsChangedListener += OnWebApplicationsChanged;
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
 
         internal void Destroy()
         {
-            HolodeckClient.Applications.LSApplicationManager.webserverAplicationsChangedListener -= OnWebApplicationsChanged;
+            HolodeckClient.Applications.LSApplicationManager.webserverApplicationsChangedListener -= OnWebApplicationsChanged;
             for (int i = 0; i < Applications.Count; i++)
                 Applications[i].Destroy();
         }

@@ -14,13 +14,13 @@ namespace HolodeckClient.RemoteBackpack.WindowView
         /// Closes itself only when a model implementing ICloseable raises RequestClose; that hook
         /// is attached once the window has loaded.
         /// </summary>
-        public BackpackConfigWindow(string macAdress, bool isApplicationRunning)
+        public BackpackConfigWindow(string macAddress, bool isApplicationRunning)
         {
             // Owner is set before InitializeComponent so the dialog is tied to the main window
             // from the start.
             Owner = Application.Current.MainWindow;
             InitializeComponent();
-            (DataContext as BackpackConfigWindowViewModel).Initialize(macAdress, isApplicationRunning);
+            (DataContext as BackpackConfigWindowViewModel).Initialize(macAddress, isApplicationRunning);
 
             Loaded += (s, e) =>
             {

@@ -81,7 +81,7 @@ namespace HolodeckClient.RemoteBackpack.WindowView
             }
         }
 
-        private void OnDiscrad(object sender, RoutedEventArgs e)
+        private void OnDiscard(object sender, RoutedEventArgs e)
         {
             SystemCommands.CloseWindow(this);
         }

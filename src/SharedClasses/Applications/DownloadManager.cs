@@ -14,7 +14,7 @@ namespace SharedClasses.Utils
         public delegate void DownloadEvent(string url, string folder, string file);
         public delegate void DownloadProgressEvent(int percentDownloaded, string url, string folder, string file, object[] tags);
 
-        public event DownloadEvent OnSucessfullDownload;
+        public event DownloadEvent OnSuccessfulDownload;
         public event DownloadEvent OnFailedDownload;
         public event DownloadProgressEvent OnDownloadProgress;
 
@@ -65,7 +65,7 @@ namespace SharedClasses.Utils
                 return;
             }
 
-            OnSucessfullDownload?.Invoke(url, folder, fileName);
+            OnSuccessfulDownload?.Invoke(url, folder, fileName);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace HolodeckClient.User.TabViewModel
         private void OnUserAdded(LSUser user)
         {
             UserViewModel row = new UserViewModel();
-            row.Initalize(user);
+            row.Initialize(user);
             Users.Add(row);
         }
 

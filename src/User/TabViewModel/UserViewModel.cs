@@ -258,7 +258,7 @@ namespace HolodeckClient.User.TabViewModel
         /// Copies the user's data into the view. FirstName and LastName also write back into
         /// User.Info, which here only stores the same values again.
         /// </summary>
-        public void Initalize(LSUser user)
+        public void Initialize(LSUser user)
         {
             User = user;
             FirstName = User.Info.firstname;
@@ -367,7 +367,7 @@ namespace HolodeckClient.User.TabViewModel
             }
             if (e.PropertyName == "IsEditable")
             {
-                // This is narrower than Initalize: a later IsEditable notification drops the host
+                // This is narrower than Initialize: a later IsEditable notification drops the host
                 // exception.
                 IsEditable = (MainWindow.HolodeckID == this.User.Info.holodeckID);
             }

@@ -278,11 +278,11 @@ namespace HolodeckClient.UserLogin.ViewModels
             set => SetProperty(ref guestImageLoadCommand, value);
         }
 
-        ICommand skipServerdomainCommadn;
+        ICommand skipServerdomainCommand;
         public ICommand SkipServerdomainCommand
         {
-            get => skipServerdomainCommadn;
-            set => SetProperty(ref skipServerdomainCommadn, value);
+            get => skipServerdomainCommand;
+            set => SetProperty(ref skipServerdomainCommand, value);
         }
 
         ICommand checkConnectionCommand;
@@ -379,14 +379,14 @@ namespace HolodeckClient.UserLogin.ViewModels
                 response.EndInit();
 
                 //convert to pbgra32 to keep alpha
-                FormatConvertedBitmap newFormatedBitmapSource = new FormatConvertedBitmap();
-                newFormatedBitmapSource.BeginInit();
-                newFormatedBitmapSource.Source = response;
-                newFormatedBitmapSource.DestinationFormat = System.Windows.Media.PixelFormats.Pbgra32;
-                newFormatedBitmapSource.EndInit();
+                FormatConvertedBitmap formattedBitmap = new FormatConvertedBitmap();
+                formattedBitmap.BeginInit();
+                formattedBitmap.Source = response;
+                formattedBitmap.DestinationFormat = System.Windows.Media.PixelFormats.Pbgra32;
+                formattedBitmap.EndInit();
 
                 //crop
-                CroppedBitmap croppedBitmap = new CroppedBitmap(newFormatedBitmapSource, new Int32Rect(newFormatedBitmapSource.PixelWidth / 2 - IMAGE_MAX_SIZE / 2, newFormatedBitmapSource.PixelHeight / 2 - IMAGE_MAX_SIZE / 2, IMAGE_MAX_SIZE, IMAGE_MAX_SIZE));
+                CroppedBitmap croppedBitmap = new CroppedBitmap(formattedBitmap, new Int32Rect(formattedBitmap.PixelWidth / 2 - IMAGE_MAX_SIZE / 2, formattedBitmap.PixelHeight / 2 - IMAGE_MAX_SIZE / 2, IMAGE_MAX_SIZE, IMAGE_MAX_SIZE));
                 string image = Base64.CroppedToBase64(croppedBitmap, "png");
 
                 //save image

@@ -49,7 +49,7 @@ namespace HolodeckClient.UserLogin.Views
 				Toggle_Dot.Margin = leftSide;
 			}
 		}
-		public void Toggle_Dot_BySkript()
+		public void Toggle_Dot_ByScript()
 		{
 			if (Toggled == false)
 			{

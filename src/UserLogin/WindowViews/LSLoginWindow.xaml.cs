@@ -28,9 +28,9 @@ namespace HolodeckClient.UserLogin.WindowViews
 		{
 			LSLoginWindowViewModel viewModel = (LSLoginWindowViewModel)DataContext;
 			if (viewModel.rememberUser)
-				rememberUserToggle.Toggle_Dot_BySkript();
+				rememberUserToggle.Toggle_Dot_ByScript();
 			if (viewModel.rememberGuest)
-				rememberGuestToggle.Toggle_Dot_BySkript();
+				rememberGuestToggle.Toggle_Dot_ByScript();
 
 			ShowConnectionStatus(viewModel);
 			viewModel.PropertyChanged += (_, args) =>

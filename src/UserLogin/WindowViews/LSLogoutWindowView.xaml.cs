@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace HolodeckClient.UserLogin.WindowViews
 {
 	/// <summary>
-	/// Interaction logic for LSLougoutWindow.xaml
+	/// Interaction logic for LSLogoutWindowView.xaml
 	/// </summary>
 	public partial class LogoutWindowView : Window
 	{

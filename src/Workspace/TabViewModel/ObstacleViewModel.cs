@@ -14,7 +14,7 @@ namespace HolodeckClient.Workspace.TabViewModel
     public class ObstacleViewModel : BindableBase
     {
         private ICommand cubeObstacleChosenCommand;
-        private ICommand circleObstalceChosenCommand;
+        private ICommand circleObstacleChosenCommand;
         private ICommand createCommand;
 
         private bool cubeCreationActive = true;
@@ -67,12 +67,12 @@ namespace HolodeckClient.Workspace.TabViewModel
         {
             get
             {
-                return circleObstalceChosenCommand;
+                return circleObstacleChosenCommand;
             }
 
             set
             {
-                SetProperty(ref circleObstalceChosenCommand, value, "CircleObstacleChosenCommand");
+                SetProperty(ref circleObstacleChosenCommand, value, "CircleObstacleChosenCommand");
             }
         }
 
@@ -273,7 +273,7 @@ namespace HolodeckClient.Workspace.TabViewModel
 
         public ObstacleViewModel()
         {
-            createCommand = new RelayCommand(createObstacle);
+            createCommand = new RelayCommand(CreateObstacle);
             cubeObstacleChosenCommand = new RelayCommand((_) => CubeCreationActive = true);
             CircleObstacleChosenCommand = new RelayCommand((_) => CubeCreationActive = false);
             LSEventHandler.remoteEventListener += OnRemoteEvent;
@@ -296,8 +296,8 @@ namespace HolodeckClient.Workspace.TabViewModel
         {
             if (_module == LSModule.WORKSPACE && _internalEvent == 1)
             {
-                var toDelte = ObstacleList.First(x => x.WorkspaceDescription.id == _data[0].ToString());
-                ObstacleList.Remove(toDelte);
+                var obstacleToDelete = ObstacleList.First(x => x.WorkspaceDescription.id == _data[0].ToString());
+                ObstacleList.Remove(obstacleToDelete);
                 SaveObstacles();
             }
         }
@@ -361,7 +361,7 @@ namespace HolodeckClient.Workspace.TabViewModel
             return circle;
         }
 
-        private void createObstacle(object param)
+        private void CreateObstacle(object param)
         {
             if (CubeCreationActive)
             {

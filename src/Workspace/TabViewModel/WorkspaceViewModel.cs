@@ -18,7 +18,7 @@ namespace HolodeckClient.Workspace.TabViewModel
         private string length;
         private string width;
         private string height;
-        private string postionX;
+        private string positionX;
         private string positionY;
         private string positionZ;
         private string targetRadius;
@@ -94,12 +94,12 @@ namespace HolodeckClient.Workspace.TabViewModel
         {
             get
             {
-                return postionX;
+                return positionX;
             }
 
             set
             {
-                SetProperty(ref postionX, value, "PositionX");
+                SetProperty(ref positionX, value, "PositionX");
             }
         }
 
@@ -254,7 +254,7 @@ namespace HolodeckClient.Workspace.TabViewModel
             }
             else
             {
-                LSSettings.WorkspaceLength = LSSettings.defaultWorkspaceLenght;
+                LSSettings.WorkspaceLength = LSSettings.defaultWorkspaceLength;
             }
 
             if (Single.TryParse(Width, out floatBuffer))
