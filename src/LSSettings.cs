@@ -43,7 +43,7 @@ namespace HolodeckClient
         /// </summary>
         public const String DOCUMENTSPATH = @"Syrador\HCC\";
 
-        public static int defaultUserPrefabType = 1;
+        public static int defaultUserPrefabType = (int)User.UserPrefabType.DesktopWalking;
         public static int UserPrefabType
         {
             get
@@ -59,7 +59,7 @@ namespace HolodeckClient
             }
         }
 
-        public static int defaultInputDevice = 0;
+        public static int defaultInputDevice = (int)User.InputDevice.MouseKeyboard;
         public static int InputDevice
         {
             get
@@ -72,7 +72,7 @@ namespace HolodeckClient
             }
         }
 
-        public static int defaultTrackingType = 0;
+        public static int defaultTrackingType = (int)User.TrackingType.None;
         public static int TrackingType
         {
             get
@@ -85,7 +85,7 @@ namespace HolodeckClient
             }
         }
 
-        public static int defaultPhotonHostingType = 1;
+        public static int defaultPhotonHostingType = (int)Photon.PhotonHostingType.SelfHosted;
         public static int PhotonHostingType
         {
             get
@@ -148,13 +148,12 @@ namespace HolodeckClient
             }
         }
 
-        public static int defaultConferencingRegionCode = 0; //Default Europe
+        public static int defaultConferencingRegionCode = (int)Photon.PhotonRegionCode.Eu;
         public static int ConferencingRegionCode
         {
             get
             {
-                // The default 0 is noted as Europe. The number is stored as an integer code, not
-                // as a region name.
+                // The number is stored as an integer code, not as a region name.
                 return int.Parse(ConfigManager.ReadSetting("ConferencingRegionCode", defaultConferencingRegionCode.ToString()));
             }         
             set
@@ -265,7 +264,7 @@ namespace HolodeckClient
             }
         }
       
-        public static int defaultCachingType = 0;
+        public static int defaultCachingType = (int)User.CachingType.None;
         public static int CachingType
         {
             get
@@ -278,7 +277,7 @@ namespace HolodeckClient
             }
         }
 
-        public static int defaultCachingTime = 15;
+        public static int defaultCachingTime = (int)User.CachingTime._15_min;
         public static int CachingTime
         {
             get

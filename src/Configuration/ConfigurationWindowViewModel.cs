@@ -413,7 +413,7 @@ namespace HolodeckClient.Configuration
             ConfigManager.SaveSettings();
 
             // Sent after saving, so handlers reading LSSettings see the new values.
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, 2);
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.CONFIGURATION_CHANGED);
 
             // Log that configurations are applied
             LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Configurations applied");

@@ -346,14 +346,14 @@ namespace HolodeckClient.RemoteBackpack
                 Log.LSLogController.AddLogMessage(Log.LSLogMessageType.INFO, "Saved RemoteUserConfig to " + desktopPath);
 
                 BackpackConfig.SaveBackpackConfig(desktopPath, _backpackConfig, false);
-                OpenExplorerAtPath(Path.Combine(desktopPath, "RemoteUserConfig.cfg"));
+                OpenExplorerAtPath(Path.Combine(desktopPath, BackpackConfig.FILE_NAME));
             }
             else
             {
                 string desktopPath = outputPath;
                 Log.LSLogController.AddLogMessage(Log.LSLogMessageType.INFO, "Saved RemoteUserConfig to " + outputPath);
                 BackpackConfig.SaveBackpackConfig(desktopPath, _backpackConfig, false);
-                OpenExplorerAtPath(Path.Combine(outputPath, "RemoteUserConfig.cfg"));
+                OpenExplorerAtPath(Path.Combine(outputPath, BackpackConfig.FILE_NAME));
             }
         }
 
@@ -538,12 +538,12 @@ namespace HolodeckClient.RemoteBackpack
                 case ApplicationTypes.ApplicationType.Unity3D:
                     if(killProcess == true)
                     {
-                        Event.LSEventHandler.DispatchLocalEvent(Event.LSModule.APPLICATION, 2, backpackClient.macAddress);
+                        Event.LSEventHandler.DispatchLocalEvent(Event.LSModule.APPLICATION, (int)Applications.LSApplicationEvent.STOP_BACKPACK, backpackClient.macAddress);
                         Send<string>(PacketHandler.PacketHandlerID.StopApp, applicationInfo.id, backpackClient.connection);
                     }
                     else
                     {
-                        Event.LSEventHandler.DispatchLocalEvent(Event.LSModule.APPLICATION, 2, backpackClient.macAddress);
+                        Event.LSEventHandler.DispatchLocalEvent(Event.LSModule.APPLICATION, (int)Applications.LSApplicationEvent.STOP_BACKPACK, backpackClient.macAddress);
                     }
                         
                     break;
@@ -613,7 +613,7 @@ namespace HolodeckClient.RemoteBackpack
                     {
                         switch (_internalEvent)
                         {
-                            case 3:
+                            case (int)Event.LSRemoteUIEvent.REMOTEBACKPACK_UNITY_STARTCONFIG_CHANGED:
                                 {
                                     try
                                     {

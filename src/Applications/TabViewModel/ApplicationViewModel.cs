@@ -55,8 +55,9 @@ public class ApplicationViewModel : BindableBase
 
     private void LSEventHandler_localEventListener(LSModule _module, int _internalEvent, params object[] _data)
     {
-        // START_HOST carries a success flag first and the started LSApplication second.
-        if (_module == LSModule.REMOTE_UI && _internalEvent == (int)LSApplicationEvent.START_HOST)
+        // APPLICATION_STATE_CHANGED carries the running flag first and, when true, the started
+        // LSApplication second.
+        if (_module == LSModule.REMOTE_UI && _internalEvent == (int)LSRemoteUIEvent.APPLICATION_STATE_CHANGED)
         {
             if ((bool)_data[0])
             {
@@ -70,8 +71,7 @@ public class ApplicationViewModel : BindableBase
             }
             else
             {
-                // A failed start marks every application as not running, not only the one
-                // matching.
+                // A stop marks every application as not running, not only the one matching.
                 this.IsRunning = false;
             }
         }

@@ -350,9 +350,8 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                             // application and it is not already running here.
                             if (LSConferencingManager.CurrentRoom != null)
                             {
-                                // Room property "1" holds the session's application id. The cast
-                                // expects a string.
-                                string roomAppId = (string)LSConferencingManager.CurrentRoom.CustomProperties["1"];
+                                // The cast expects the application id to be a string.
+                                string roomAppId = (string)LSConferencingManager.CurrentRoom.CustomProperties[((int)RoomProperties.APP_ID).ToString()];
                                 if (backpackClient.applicationInfos[i].id == roomAppId && !backpackClient.applicationInfos[i].isRunning)
                                 {
                                     avm.CanJoinSession = true;

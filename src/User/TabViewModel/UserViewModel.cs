@@ -465,10 +465,10 @@ namespace HolodeckClient.User.TabViewModel
             {
                 switch (_internalEvent)
                 {
-                    // Event 6 carries the user id, the transmitting flag and the voice threshold
-                    // as strings. The values are parsed before the id is checked, so bad data
-                    // throws even for other users.
-                    case 6:
+                    // USER_CHANGED_VOICE_TRANSMIT carries the user id, the transmitting flag and the
+                    // voice threshold as strings. The values are parsed before the id is checked, so
+                    // bad data throws even for other users.
+                    case (int)LSUserEvent.USER_CHANGED_VOICE_TRANSMIT:
                         {
                             string userID = _data[0].ToString();
                             bool isTransmitting = bool.Parse(_data[1].ToString());

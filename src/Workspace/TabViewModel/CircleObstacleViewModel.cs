@@ -71,7 +71,7 @@ namespace HolodeckClient.Workspace.TabViewModel
                     TargetRadius
                 );
             }
-            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, 0, WorkspaceDescription);
+            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, (int)LSWorkspaceEvent.ADD, WorkspaceDescription);
         }
 
         public override void NotifyRemote()
@@ -87,7 +87,7 @@ namespace HolodeckClient.Workspace.TabViewModel
                     new LSVector3(CircleRadius, CircleHeight, CircleRadius),
                     TargetRadius
                 );
-                LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, 2, WorkspaceDescription);
+                LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, (int)LSWorkspaceEvent.SET_PARAM, WorkspaceDescription);
             }
         }
 

@@ -84,7 +84,7 @@ namespace HolodeckClient.Workspace.TabViewModel
                     TargetRadius
                 );
             }
-            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, 0, WorkspaceDescription);
+            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, (int)LSWorkspaceEvent.ADD, WorkspaceDescription);
         }
 
         public override void NotifyRemote()
@@ -100,7 +100,7 @@ namespace HolodeckClient.Workspace.TabViewModel
                     new LSVector3(CubeLength, CubeHeight, CubeWidth),
                     TargetRadius
                 );
-                LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, 2, WorkspaceDescription);
+                LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, (int)LSWorkspaceEvent.SET_PARAM, WorkspaceDescription);
             }
         }
 

@@ -150,7 +150,7 @@ namespace HolodeckClient.Workspace.TabViewModel
 
         private void DeleteObstacle(object obj)
         {
-            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, 1, WorkspaceDescription.id);
+            LSEventHandler.DispatchLocalEvent(LSModule.WORKSPACE, (int)LSWorkspaceEvent.REMOVE, WorkspaceDescription.id);
         }
 
         public virtual void AddNotifyRemote() { }

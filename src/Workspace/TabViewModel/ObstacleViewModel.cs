@@ -283,7 +283,7 @@ namespace HolodeckClient.Workspace.TabViewModel
 
         private void OnRemoteEvent(LSModule _module, int _internalEvent, params object[] _data)
         {
-            if(_module == LSModule.WORKSPACE && _internalEvent == 5)
+            if(_module == LSModule.WORKSPACE && _internalEvent == (int)LSWorkspaceEvent.GET_OBSTACLE_PARAMS)
             {
                 foreach (ObstacleBase x in obstacleList)
                 {
@@ -294,7 +294,7 @@ namespace HolodeckClient.Workspace.TabViewModel
 
         private void OnLocalEvent(LSModule _module, int _internalEvent, params object[] _data)
         {
-            if (_module == LSModule.WORKSPACE && _internalEvent == 1)
+            if (_module == LSModule.WORKSPACE && _internalEvent == (int)LSWorkspaceEvent.REMOVE)
             {
                 var obstacleToDelete = ObstacleList.First(x => x.WorkspaceDescription.id == _data[0].ToString());
                 ObstacleList.Remove(obstacleToDelete);

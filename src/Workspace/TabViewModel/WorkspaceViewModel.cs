@@ -213,7 +213,7 @@ namespace HolodeckClient.Workspace.TabViewModel
         private void ApplyNameClick()
         {
             SaveConfigSettings();
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, 5);
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.WORKSPACE_CHANGED);
             LSEventHandler.DispatchLogEvent(Log.LSLogMessageType.INFO, "Configurations applied");
         }
 
@@ -236,7 +236,7 @@ namespace HolodeckClient.Workspace.TabViewModel
         private void ApplyDimensionsClick()
         {
             SaveConfigSettings();
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, 5);
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.WORKSPACE_CHANGED);
             LSEventHandler.DispatchLogEvent(Log.LSLogMessageType.INFO, "Configurations applied");
         }
 
