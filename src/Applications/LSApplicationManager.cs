@@ -29,7 +29,7 @@ namespace HolodeckClient.Applications
         public delegate void ApplicationsChanged();
         public delegate void WebserverApplicationsChanged(List<LSServerApplication> serverApplications);
         
-        public static LSTokenRefresh lSTokenRefresh = null;
+        public static LSTokenRefresh tokenRefresh = null;
         public static ApplicationsChanged applicationsChangedListener = null;
         public static WebserverApplicationsChanged webserverApplicationsChangedListener = null;
         public static ObservableCollection<LSApplication> applications = new ObservableCollection<LSApplication>();
@@ -80,7 +80,7 @@ namespace HolodeckClient.Applications
                 applicationsChangedListener();
             InitializeView();
             // The token refresher is created once and kept across later calls.
-            if (lSTokenRefresh == null) lSTokenRefresh = new LSTokenRefresh();
+            if (tokenRefresh == null) tokenRefresh = new LSTokenRefresh();
             LSEventHandler.localEventListener += new LSLocalEvent(OnLocalEvent);
             LSEventHandler.remoteEventListener += new LSRemoteEvent(OnRemoteEvent);
             Http.responseEventListener += new HttpResponseEvent(OnHttpResponse);
@@ -244,7 +244,6 @@ namespace HolodeckClient.Applications
             if (openFileDialog.ShowDialog() == true)
             {
                 string filePath = openFileDialog.FileName;
-                string fileName = Path.GetFileNameWithoutExtension(filePath);
                 AddApplicationWithCheck(filePath);
             }
         }
@@ -476,9 +475,7 @@ namespace HolodeckClient.Applications
                     if (!String.IsNullOrEmpty(hashedPw))
                         arguments += " -password " + QuoteArgument(hashedPw);
 
-                    var path = application.Path;
-
-                    runningHostWindowController = new LSHostWindowController(application.Name, path, arguments, hostWindowWidth, hostWindowHeight);
+                    runningHostWindowController = new LSHostWindowController(application.Name, application.Path, arguments, hostWindowWidth, hostWindowHeight);
                     if (runningHostWindowController != null)
                     {
                         DestroyApplicationManagerView();

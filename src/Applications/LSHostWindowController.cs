@@ -185,12 +185,12 @@ namespace HolodeckClient.Applications
 
                 // The placeholder keeps a leading space so the final argument is not read as the
                 // path.
-                string parentHwnd = " "; // dummy if false as we want last argument to be seen as an argument in backpack not as the path
+                string parentHwndArgument = " "; // dummy if false as we want last argument to be seen as an argument in backpack not as the path
                 if (!LSSettings.LaunchInNewWindow)
                 {
                     // ToInt32 throws on a 64-bit process if the handle exceeds 32 bits; the
                     // exception is caught below and only logged.
-                    parentHwnd = "-parentHWND " + m_hostWindowPointer.ToInt32().ToString() + " ";
+                    parentHwndArgument = "-parentHWND " + m_hostWindowPointer.ToInt32().ToString() + " ";
                     m_process.StartInfo.UseShellExecute = true;
                     m_process.StartInfo.CreateNoWindow = false;
                 }
@@ -200,7 +200,7 @@ namespace HolodeckClient.Applications
                     m_process.EnableRaisingEvents = true;
                 }
 
-                string logFilePath = "";
+                string logFileArgument = "";
                 // The log option is only added when the log folder exists, so the process gets no
                 // log file otherwise.
                 if (Directory.Exists(LSLogController.appLogPath))
@@ -208,14 +208,14 @@ namespace HolodeckClient.Applications
                     // Second-resolution timestamp; two starts of the same app within one second
                     // share a log file name.
                     var datetimeString = DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss");
-                    logFilePath = "-logFile \"" + Path.Combine(LSLogController.appLogPath, processName + "-Log_" + datetimeString + ".txt") + "\" ";
+                    logFileArgument = "-logFile \"" + Path.Combine(LSLogController.appLogPath, processName + "-Log_" + datetimeString + ".txt") + "\" ";
                 }
             
 
 
                 // Order is parent handle, log file, then caller arguments, so the caller's
                 // arguments come last.
-                m_process.StartInfo.Arguments = parentHwnd + logFilePath + startArguments;
+                m_process.StartInfo.Arguments = parentHwndArgument + logFileArgument + startArguments;
                 LSConsole.WriteLine(m_process.StartInfo.Arguments, ConsoleColor.Yellow);
 
                 m_process.Start();

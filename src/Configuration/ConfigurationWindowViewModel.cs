@@ -20,8 +20,8 @@ namespace HolodeckClient.Configuration
     /// </summary>
     public class ConfigurationWindowViewModel : BindableBase, ICloseable
     {
-        private ICommand fileBrowserCommand;
-        public ICommand GetVRAppsPathCommand { get => fileBrowserCommand; set => this.SetProperty(ref fileBrowserCommand, value); }
+        private ICommand getVRAppsPathCommand;
+        public ICommand GetVRAppsPathCommand { get => getVRAppsPathCommand; set => this.SetProperty(ref getVRAppsPathCommand, value); }
 
         private ICommand acceptCommand;
         public ICommand AcceptCommand { get => acceptCommand; set => this.SetProperty(ref acceptCommand, value); }
@@ -370,26 +370,26 @@ namespace HolodeckClient.Configuration
             LSSettings.ConferencingIP    = ConferencingIP;
             // A port text that does not parse falls back to the default; range is not checked
             // here, only by the view's highlighting.
-            if (Int32.TryParse(ConferencingPort, out int result))
-                LSSettings.ConferencingPort = result;
+            if (Int32.TryParse(ConferencingPort, out int parsedConferencingPort))
+                LSSettings.ConferencingPort = parsedConferencingPort;
             else
                 LSSettings.ConferencingPort = LSSettings.defaultConferencingPort;
             LSSettings.ConferencingAppId = ConferencingAppID;
             LSSettings.ConferencingRegionCode = SelectedConferencingRegionCode;
 
             LSSettings.WebserverIP            = WebserverIP;
-            if (int.TryParse(WebserverPort, out int res))
-                LSSettings.WebserverHttpsPort = res;
+            if (int.TryParse(WebserverPort, out int parsedWebserverPort))
+                LSSettings.WebserverHttpsPort = parsedWebserverPort;
             else
                 LSSettings.WebserverHttpsPort = LSSettings.defaultHttpsPort;
 
             LSSettings.MotiveIP = MotiveIP;
-            if (int.TryParse(MotiveDataPort, out int res1))
-                LSSettings.MotiveDataPort = res1;
+            if (int.TryParse(MotiveDataPort, out int parsedMotiveDataPort))
+                LSSettings.MotiveDataPort = parsedMotiveDataPort;
             else
                 LSSettings.MotiveDataPort = LSSettings.defaultMotiveDataPort;
-            if (int.TryParse(MotiveCommandPort, out int res2))
-                LSSettings.MotiveCommandPort = res2;
+            if (int.TryParse(MotiveCommandPort, out int parsedMotiveCommandPort))
+                LSSettings.MotiveCommandPort = parsedMotiveCommandPort;
             else
                 LSSettings.MotiveCommandPort = LSSettings.defaultMotiveCommandPort;
 

@@ -82,10 +82,8 @@ namespace HolodeckClient.Event
             {
                 if (!Application.Current.Dispatcher.CheckAccess())
                 {
-                    // The LSRemoteEvent delegate type is used only because its signature matches
-                    // this method; it still re-enters DispatchLocalEvent.
-                    LSRemoteEvent remoteEvent = DispatchLocalEvent;
-                    Application.Current.Dispatcher.Invoke(remoteEvent, _module, _internalEvent, _data);
+                    LSLocalEvent localEvent = DispatchLocalEvent;
+                    Application.Current.Dispatcher.Invoke(localEvent, _module, _internalEvent, _data);
                     return;
                 }
 

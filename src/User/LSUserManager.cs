@@ -100,9 +100,9 @@ namespace HolodeckClient.User
 
             verifiedUser = verified;
 
-            if (LSApplicationManager.lSTokenRefresh == null)
+            if (LSApplicationManager.tokenRefresh == null)
             {
-                LSApplicationManager.lSTokenRefresh = new LSTokenRefresh();
+                LSApplicationManager.tokenRefresh = new LSTokenRefresh();
             }
             LSTokenRefresh.Instance.RegisterUser(userID);
 
@@ -188,15 +188,15 @@ namespace HolodeckClient.User
             }
             else
             {
-                LSUser users_t = users.Find(x => x.UserID == _userId);
+                LSUser user = users.Find(x => x.UserID == _userId);
 
-                if(users_t == null) //short-circuiting null ref access
+                if(user == null) //short-circuiting null ref access
                     return;
 
-                users.Remove(users_t);
-                userRemovedListeners?.Invoke(users_t);
-                LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "User removed: "+users_t.Info.firstname+" "+users_t.Info.lastname);
-                users_t = null;
+                users.Remove(user);
+                userRemovedListeners?.Invoke(user);
+                LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "User removed: "+user.Info.firstname+" "+user.Info.lastname);
+                user = null;
             }
         }
 
@@ -383,21 +383,21 @@ namespace HolodeckClient.User
                                 LSUserInfoDescription info =
                                     JsonConvert.DeserializeObject<LSUserInfoDescription>(_data[1].ToString());
 
-                                BackpackClient backpackClient_t = LSRemoteBackpackManager.backpackClients.Find(x => x.unityStartConfig.userID == userId);
+                                BackpackClient backpackClient = LSRemoteBackpackManager.backpackClients.Find(x => x.unityStartConfig.userID == userId);
                                 //remote client has just connected to backpack but not update ui yet (add statement to exclude override certain remote client login states)
-                                if(backpackClient_t != null &&
+                                if(backpackClient != null &&
                                    info.firstname == "Unknown" && info.lastname == " User")
                                 {
-                                    int firstSpaceIndex = backpackClient_t.GetDisplayName().IndexOf(" ");
+                                    int firstSpaceIndex = backpackClient.GetDisplayName().IndexOf(" ");
                                     if(firstSpaceIndex == -1)
                                     {
-                                        info.firstname = backpackClient_t.GetDisplayName();
+                                        info.firstname = backpackClient.GetDisplayName();
                                         info.lastname = "";
                                     }
                                     else
                                     {
-                                        info.firstname = backpackClient_t.GetDisplayName().Substring(0, firstSpaceIndex);
-                                        info.lastname = backpackClient_t.GetDisplayName().Substring(firstSpaceIndex + 1);
+                                        info.firstname = backpackClient.GetDisplayName().Substring(0, firstSpaceIndex);
+                                        info.lastname = backpackClient.GetDisplayName().Substring(firstSpaceIndex + 1);
                                     }
                                 }
 
@@ -421,10 +421,9 @@ namespace HolodeckClient.User
                                 else
                                 {
                                     AddUser(userId, info);
-                                    var localInfo = info;
-                                    localInfo.workspace = LSSettings.WorkspaceName;                                    
+                                    info.workspace = LSSettings.WorkspaceName;
 
-                                    DispatchAssignUserInfo(userId, localInfo);
+                                    DispatchAssignUserInfo(userId, info);
                                 }
                             }
                             break;
@@ -644,12 +643,12 @@ namespace HolodeckClient.User
                             {
                                 string userId = _data[0].ToString();
 
-                                LSUser u = GetLSUser(userId);
+                                LSUser user = GetLSUser(userId);
 
-                                if (u != null)
+                                if (user != null)
                                 {
-                                    if (u.UserID == userId)
-                                        LSEventHandler.DispatchLocalEvent(LSModule.APPLICATION, (int)LSApplicationEvent.SET_TOKEN, u.UserID, u.Token);
+                                    if (user.UserID == userId)
+                                        LSEventHandler.DispatchLocalEvent(LSModule.APPLICATION, (int)LSApplicationEvent.SET_TOKEN, user.UserID, user.Token);
                                 }
                                 else
                                 {

@@ -250,8 +250,8 @@ namespace HolodeckClient.UserLogin
 						if (LSUserManager.localUser.Info.holodeckID == userinfoDesc.holodeckID)
 						{
 							//check if we are host and if it is the local user then start token refresh
-							var user = LSUIRemoteServer.GetConnectionDescription(userinfoDesc.macAddress);
-							if (user.isHost && LSUserManager.localUser.UserID == userID)
+							var connectionInfo = LSUIRemoteServer.GetConnectionDescription(userinfoDesc.macAddress);
+							if (connectionInfo.isHost && LSUserManager.localUser.UserID == userID)
 							{
 								RegisterUser(userID);
 							} else

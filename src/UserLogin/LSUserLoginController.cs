@@ -77,9 +77,8 @@ namespace HolodeckClient.UserLogin
 			HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create("https://" + ip + ":" + port + "/login");
 			request.ContentType = "application/json";
 			request.Method = "POST";
-			string password = passwordInput;
 			//encode password
-			password = EncodePassword(password);
+			string password = EncodePassword(passwordInput);
 			string json = new JObject { { "username", usernameInput }, { "password", password } }.ToString(Newtonsoft.Json.Formatting.None);
 
 			try
@@ -87,14 +86,14 @@ namespace HolodeckClient.UserLogin
 				DoWithResponse(request, json, failureCallback, timeoutCallback, (response) => {
 					var json_response = new StreamReader(response.GetResponseStream()).ReadToEnd();
 
-					JObject rss = JObject.Parse(json_response);
+					JObject loginResponse = JObject.Parse(json_response);
 					// Get the LSUserInfo
-					JToken lsUserInfo = rss["LSUserInfo"];
+					JToken lsUserInfo = loginResponse["LSUserInfo"];
 					string userID = (string)lsUserInfo["_id"];
 					string firstname = (string)lsUserInfo["firstname"];
 					string lastname = (string)lsUserInfo["lastname"];
 					string image = (string)lsUserInfo["image"];
-					string token = (string)rss["token"];
+					string token = (string)loginResponse["token"];
 					if (isLocal)
 					{
 						LoginLocalUser(userID, firstname, lastname, token, image, true);
@@ -178,24 +177,24 @@ namespace HolodeckClient.UserLogin
 		private static string EncodePassword(string plain)
 		{
 			int modsize = 17;
-			char[] array_char = plain.ToCharArray();
+			char[] chars = plain.ToCharArray();
 			StringBuilder sb = new StringBuilder();
-			Random seed = new Random();
-			for (int i = 0; i < array_char.Length; i++)
+			Random random = new Random();
+			for (int i = 0; i < chars.Length; i++)
 			{
-				int randomInt = seed.Next(1, 26);
+				int randomInt = random.Next(1, 26);
 				char randomChar = (char)(97 + randomInt);
 				sb.Append(randomChar.ToString());
 			}
-			for (int i = 0; i < array_char.Length; i++)
+			for (int i = 0; i < chars.Length; i++)
 			{
-				array_char[i] = (char)(array_char[i] + (ushort)modsize);
-				sb.Append(array_char[i].ToString());
+				chars[i] = (char)(chars[i] + (ushort)modsize);
+				sb.Append(chars[i].ToString());
 			}
 
-			for (int i = 0; i < array_char.Length; i++)
+			for (int i = 0; i < chars.Length; i++)
 			{
-				int randomInt = seed.Next(1, 26);
+				int randomInt = random.Next(1, 26);
 				char randomChar = (char)(97 + randomInt);
 				sb.Append(randomChar.ToString());
 			}

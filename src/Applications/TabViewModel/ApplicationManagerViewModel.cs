@@ -54,7 +54,7 @@ namespace HolodeckClient.Applications.TabViewModel
                 // is used later as the extract folder name.
                 string url = Http.BuildUri(LSSettings.WebserverIP, LSSettings.WebserverHttpsPort, true) + "applications/" + serverApplication.id + ".zip";
 
-                var com = new AppDownloadCommand
+                var downloadCommand = new AppDownloadCommand
                 {
                     Name = serverApplication.name + " (" + serverApplication.version + ")",
                     Url = url,
@@ -64,7 +64,7 @@ namespace HolodeckClient.Applications.TabViewModel
 
                 Application.Current.Dispatcher.Invoke(new Action(delegate
                     {
-                        downloadableApps.Add(com);
+                        downloadableApps.Add(downloadCommand);
                     })
                 );
             }
@@ -86,20 +86,20 @@ namespace HolodeckClient.Applications.TabViewModel
 
             string fileName = Path.GetFileName(uri.LocalPath);
 
-            var m_downloadManager = new DownloadManager();
+            var downloadManager = new DownloadManager();
 
-            m_downloadManager.OnSuccessfulDownload += DownloadManager_OnSuccessfulDownload;
-            m_downloadManager.OnFailedDownload += DownloadManager_OnFailedDownload;
-            m_downloadManager.OnDownloadProgress += DownloadManager_OnDownloadProgress;
+            downloadManager.OnSuccessfulDownload += DownloadManager_OnSuccessfulDownload;
+            downloadManager.OnFailedDownload += DownloadManager_OnFailedDownload;
+            downloadManager.OnDownloadProgress += DownloadManager_OnDownloadProgress;
 
             LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "Downloading...");
             // Index of the "Downloading..." entry; it is -1 when the log is empty, and progress
             // updates are skipped then.
-            var msgNmbr = LSLogController.messages.Count - 1;
+            var messageIndex = LSLogController.messages.Count - 1;
             string folder = LSSettings.VRAppsPath;
             Directory.CreateDirectory(folder);
 
-            m_downloadManager.DownloadFile(url, token, folder, fileName, new object[] { msgNmbr, appName });
+            downloadManager.DownloadFile(url, token, folder, fileName, new object[] { messageIndex, appName });
         }
         /// <summary>
         /// Clears the conferencing wait flag so a pending session does not wait forever.
@@ -112,14 +112,14 @@ namespace HolodeckClient.Applications.TabViewModel
 
         private static void DownloadManager_OnDownloadProgress(int percentDownloaded, string url, string folder, string file, object[] tags)
         {
-            var msgNmbr = (int)tags[0];
-            if (msgNmbr != -1)
+            var messageIndex = (int)tags[0];
+            if (messageIndex != -1)
             {
                 Application.Current.Dispatcher.Invoke(new Action(delegate ()
                 {
                     // Rewrites the existing log line in place instead of adding one per percent
                     // step.
-                    LSLogController.messages[msgNmbr].message = "Downloading " + tags[1]?.ToString() + " " + percentDownloaded + " %";
+                    LSLogController.messages[messageIndex].message = "Downloading " + tags[1]?.ToString() + " " + percentDownloaded + " %";
                     LSLogController.MessagesChanged();
                 }));
             }

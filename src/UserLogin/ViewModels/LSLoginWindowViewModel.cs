@@ -354,43 +354,42 @@ namespace HolodeckClient.UserLogin.ViewModels
                                     "JPEG (*.jpg;*.jpeg)|*.jpg;*.jpeg|" +
                                     "Portable Network Graphic (*.png)|*.png";
 
-            bool? saveLocation = openFileDialog.ShowDialog();
-            if (saveLocation == true)
+            bool? fileChosen = openFileDialog.ShowDialog();
+            if (fileChosen == true)
             {
                 // The file is decoded once only to read its pixel size, because the decode width
                 // or height has to be chosen before the second decode.
-                BitmapImage response = new BitmapImage();
-                response.BeginInit();
-                response.UriSource = new Uri(openFileDialog.FileName);
-                response.EndInit();
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(openFileDialog.FileName);
+                bitmap.EndInit();
 
-                int w = response.PixelWidth;
-                int h = response.PixelHeight;
-                response = new BitmapImage();
-                response.BeginInit();
-                response.UriSource = new Uri(openFileDialog.FileName);
+                int w = bitmap.PixelWidth;
+                int h = bitmap.PixelHeight;
+                bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(openFileDialog.FileName);
                 // Scales by the shorter side so the square crop below never runs past an edge.
                 // Setting only one of DecodePixelWidth or DecodePixelHeight keeps the aspect
                 // ratio, and the two tests are exclusive so exactly one is set.
                 if (w <= h)
-                    response.DecodePixelWidth = IMAGE_MAX_SIZE;
+                    bitmap.DecodePixelWidth = IMAGE_MAX_SIZE;
                 if (h < w)
-                    response.DecodePixelHeight = IMAGE_MAX_SIZE;
-                response.EndInit();
+                    bitmap.DecodePixelHeight = IMAGE_MAX_SIZE;
+                bitmap.EndInit();
 
                 //convert to pbgra32 to keep alpha
                 FormatConvertedBitmap formattedBitmap = new FormatConvertedBitmap();
                 formattedBitmap.BeginInit();
-                formattedBitmap.Source = response;
+                formattedBitmap.Source = bitmap;
                 formattedBitmap.DestinationFormat = System.Windows.Media.PixelFormats.Pbgra32;
                 formattedBitmap.EndInit();
 
                 //crop
                 CroppedBitmap croppedBitmap = new CroppedBitmap(formattedBitmap, new Int32Rect(formattedBitmap.PixelWidth / 2 - IMAGE_MAX_SIZE / 2, formattedBitmap.PixelHeight / 2 - IMAGE_MAX_SIZE / 2, IMAGE_MAX_SIZE, IMAGE_MAX_SIZE));
-                string image = Base64.CroppedToBase64(croppedBitmap, "png");
 
                 //save image
-                GuestImageInput = image;
+                GuestImageInput = Base64.CroppedToBase64(croppedBitmap, "png");
             }
         }
 
