@@ -140,19 +140,19 @@ namespace HolodeckClient.Conferencing
                 {
                     pendingInviteInfo.Token = token;
 
-                    var pinfo = JsonConvert.SerializeObject(pendingInviteInfo);
+                    var inviteJson = JsonConvert.SerializeObject(pendingInviteInfo);
 
                     pendingInviteInfo = null;
 
-                    string testURL = "https://downloads.example/redirect/redirect.html?ls-hcc:" + EncodeInviteInfo(pinfo);
+                    string inviteURL = "https://downloads.example/redirect/redirect.html?ls-hcc:" + EncodeInviteInfo(inviteJson);
                     System.Console.WriteLine("testURL created");
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        string htmlCopy = string.Format(html, testURL, "Click here to join the session");
+                        string htmlCopy = string.Format(html, inviteURL, "Click here to join the session");
                         Clipboard.SetText(htmlCopy, TextDataFormat.Html);
                         DataObject data = new DataObject();
                         data.SetData(DataFormats.Html, htmlCopy);
-                        data.SetData(DataFormats.Text, testURL);
+                        data.SetData(DataFormats.Text, inviteURL);
                         Clipboard.SetDataObject(data);
 
                         LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO,
@@ -181,9 +181,9 @@ namespace HolodeckClient.Conferencing
             LSEventHandler.DispatchLocalEvent(LSModule.PHOTON, (int)LSPhotonEvents.SET_HOST_LICENSE_INFO, LSUserManager.localUser.UserID, LSRemoteBackpackManager.RemainingRemoteClients.ToString());
         }
 
-        private static void PhotonResponseAction(ExitGames.Client.Photon.EventData obj)
+        private static void PhotonResponseAction(ExitGames.Client.Photon.EventData eventData)
         {
-            LSConsole.WriteLine(obj.ToStringFull(), ConsoleColor.Red);
+            LSConsole.WriteLine(eventData.ToStringFull(), ConsoleColor.Red);
         }
 
         internal static void ShowInviteWindow()
@@ -237,14 +237,12 @@ namespace HolodeckClient.Conferencing
         }
 
         internal static InviteInformation ParseInviteInfo(string information) {
-            InviteInformation invInfo = null;
             try {
-                invInfo = JsonConvert.DeserializeObject<InviteInformation>(DecodeInviteInfo(information.Trim()));
+                return JsonConvert.DeserializeObject<InviteInformation>(DecodeInviteInfo(information.Trim()));
             }
             catch (Exception) {
                 return null;
             }
-            return invInfo;
         }
 
         internal static async void ParseAndApplyInvitationInformation(string information) 
@@ -253,9 +251,9 @@ namespace HolodeckClient.Conferencing
             try {
                 invInfo = ParseInviteInfo(information);
                 
-                Version current;
+                Version minVersion;
                 // Check, if the application is too outdated to work.
-                if(!string.IsNullOrEmpty(invInfo.MinHolodeckVersion) && Version.TryParse(invInfo.MinHolodeckVersion, out current) && System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.CompareTo(current) < 0)
+                if(!string.IsNullOrEmpty(invInfo.MinHolodeckVersion) && Version.TryParse(invInfo.MinHolodeckVersion, out minVersion) && System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.CompareTo(minVersion) < 0)
                 {
                     bool? result = new MessageBoxHCC("Please Download the latest Version of the HCC in order to join this session.", "Outdated Version", true).ShowDialog();
                     if(result.HasValue && result.Value) {
@@ -304,9 +302,9 @@ namespace HolodeckClient.Conferencing
             while(i < 10) 
             {
                 if(CanConnectToInvitedServers()) {
-                    var condition = CanJoinInvitedRoom(invInfo.RoomName);
-                    if(condition != null) {
-                        if((bool)condition == true) {
+                    var canJoinRoom = CanJoinInvitedRoom(invInfo.RoomName);
+                    if(canJoinRoom != null) {
+                        if((bool)canJoinRoom == true) {
                             if(LSApplicationManager.GetApplication(invInfo.AppID) == null) 
                             {
                                 LSEventHandler.DispatchLogEvent(LSLogMessageType.INFO, "The Application is not available yet, trying to download it from the webserver...");
@@ -339,9 +337,9 @@ namespace HolodeckClient.Conferencing
             }
             if (photonRoomInfo != null) 
             {
-                var val = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.HOST_LICENSE_INFO).ToString()];
-                if (val != null) {
-                    if(Int32.Parse(val) > 0) {
+                var hostLicenseInfo = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.HOST_LICENSE_INFO).ToString()];
+                if (hostLicenseInfo != null) {
+                    if(Int32.Parse(hostLicenseInfo) > 0) {
                         return true;
                     }
                     return false;
@@ -472,10 +470,10 @@ namespace HolodeckClient.Conferencing
             }
             if (photonRoomInfo != null)
             {
-                var val = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.JOINED_USERS).ToString()];
-                if (val != null)
+                var joinedUsers = (string)photonRoomInfo.CustomProperties[((int)RoomProperties.JOINED_USERS).ToString()];
+                if (joinedUsers != null)
                 {
-                    string[] userIDs = val.Split(null);
+                    string[] userIDs = joinedUsers.Split(null);
                     if (UserIDInRoom(LSUserManager.localUser.UserID, ref userIDs))
                     {
                         LSEventHandler.DispatchLogEvent(LSLogMessageType.WARNING, "Can not Join! User with same ID allready joined the Session.");

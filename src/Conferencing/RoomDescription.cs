@@ -23,13 +23,13 @@ namespace HolodeckClient.Conferencing
             }
         }
 
-        public static string ConvertRoomname(string m_name)
+        public static string ConvertRoomname(string roomName)
         {
-            if(m_name.StartsWith(LSConferencingManager.ROOM_GUID_INDICATOR))
+            if(roomName.StartsWith(LSConferencingManager.ROOM_GUID_INDICATOR))
             {
-                return m_name.Substring(LSConferencingManager.ROOM_GUID_INDICATOR.Length + ShortGuid.Empty.Value.Length);
+                return roomName.Substring(LSConferencingManager.ROOM_GUID_INDICATOR.Length + ShortGuid.Empty.Value.Length);
             }
-            return m_name;
+            return roomName;
         }
 
         private int playerCount;

@@ -11,7 +11,7 @@ namespace HolodeckClient.Conferencing.TabView
     /// </summary>
     public partial class LobbyView : UserControl
     {
-        #region Accesser / Get|Set
+        #region Accessor / Get|Set
         /// <summary>
         /// Read straight from the PasswordBox because its Password is not a dependency property and
         /// cannot be bound. LobbyViewModel.OnCreateRoom gets it through this view, which is passed
@@ -22,7 +22,7 @@ namespace HolodeckClient.Conferencing.TabView
             get { return RoomPasswordBox.Password; }
         }
 
-        #endregion Accesser / Get|Set
+        #endregion Accessor / Get|Set
 
         #region Public Functions
         public LobbyView()

@@ -65,7 +65,7 @@ namespace HolodeckClient.Conferencing.TabView
         /// One handler serves the Vive, Oculus and None buttons. The sender decides which preset is
         /// written.
         /// </summary>
-        private void Vive_Click(object sender, RoutedEventArgs e)
+        private void HardwarePreset_Click(object sender, RoutedEventArgs e)
         {
             //Ask the user before overwriting the hardware settings
             MessageBoxHCC messageBox = new MessageBoxHCC("This will overwrite your current \"Hardware Settings\" found under Tools -> Configuration. Do you want to continue?", "Warning", true, false, false, "");

@@ -27,7 +27,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
         private string sessionCreator = "SessionCreator";
 
         // stores all player states in the format: current/max
-        private string playerState = "0/10";
+        private string playerCountState = "0/10";
 
         // stores the application name
         private string applicationName = "ApplicationName";
@@ -100,8 +100,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             {
                 // Anything thrown by the lookup or by the cast to string ends in "not set". A
                 // value that is null without throwing is shown as empty.
-                string sessionCreator = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_HOST_ID).ToString()];
-                SessionCreator = sessionCreator;
+                SessionCreator = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_HOST_ID).ToString()];
 
             }
             catch (Exception)
@@ -115,8 +114,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application from the room info
             try
             {
-                string applicationName = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_NAME).ToString()];
-                ApplicationName = applicationName;
+                ApplicationName = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_NAME).ToString()];
             }
             catch (Exception)
             {
@@ -126,8 +124,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application version from the room
             try
             {
-                string applicationVersion = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_VERSION).ToString()];
-                ApplicationVersion = applicationVersion;
+                ApplicationVersion = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_VERSION).ToString()];
             }
             catch (Exception)
             {
@@ -137,10 +134,9 @@ namespace HolodeckClient.Conferencing.TabViewModel
             // get the application ID from the room
             try
             {
-                string applicationID = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_ID).ToString()];
                 // This ID is used both for the install check and for joining. "not set" here means
                 // no installed application will normally match.
-                ApplicationID = applicationID;
+                ApplicationID = (string)roomDescription.CustomProperties[((int)RoomProperties.APP_ID).ToString()];
             }
             catch (Exception)
             {
@@ -182,8 +178,8 @@ namespace HolodeckClient.Conferencing.TabViewModel
         /// </summary>
         public string PlayerCountState
         {
-            get { return playerState; }
-            set { SetProperty(ref playerState, value); }
+            get { return playerCountState; }
+            set { SetProperty(ref playerCountState, value); }
         }
 
         /// <summary>
@@ -223,7 +219,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
         #endregion Private Functions
 
-        #region Membersh
+        #region Members
         /// <summary>
         /// This variable stores the command which will be called when
         /// the join button is clicked

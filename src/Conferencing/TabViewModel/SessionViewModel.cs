@@ -68,8 +68,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
             try
             {
-                string appName = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_NAME).ToString()];
-                ApplicationName = appName;
+                ApplicationName = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_NAME).ToString()];
             }
             catch (Exception)
             {
@@ -78,8 +77,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
 
             try
             {
-                string appVersion = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_VERSION).ToString()];
-                ApplicationVersion = appVersion;
+                ApplicationVersion = (string) roomDescription.CustomProperties[((int) RoomProperties.APP_VERSION).ToString()];
             }
             catch (Exception)
             {

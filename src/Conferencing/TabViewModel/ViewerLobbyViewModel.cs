@@ -31,12 +31,12 @@ namespace HolodeckClient.Conferencing.TabViewModel
             set { SetProperty(ref this.selectedMic, value); }
         }
 
-        private bool micMutedOnStart = true;
+        private bool micActiveOnStart = true;
 
         public bool MicActiveOnStart
         {
-            get { return micMutedOnStart; }
-            set { SetProperty(ref this.micMutedOnStart, value); }
+            get { return micActiveOnStart; }
+            set { SetProperty(ref this.micActiveOnStart, value); }
         }
 
         private MMDevice[] mAudio = new MMDevice[0];
@@ -104,11 +104,11 @@ namespace HolodeckClient.Conferencing.TabViewModel
             set { SetProperty(ref this.selectColorCommand, value); }
         }
 
-        private ICommand generateTestCode;
+        private ICommand generateTestCodeCommand;
         public ICommand GenerateTestCodeCommand
         {
-            get { return generateTestCode; }
-            set { SetProperty(ref this.generateTestCode, value); }
+            get { return generateTestCodeCommand; }
+            set { SetProperty(ref this.generateTestCodeCommand, value); }
         }
 
         public ViewerLobbyViewModel()
@@ -159,22 +159,22 @@ namespace HolodeckClient.Conferencing.TabViewModel
                     {
                         try
                         {
-                            var tempMics = new List<MMDevice>();
+                            var devices = new List<MMDevice>();
 
                             foreach (MMDevice mic in audioDevices.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active))
                             {
-                                tempMics.Add(mic);
+                                devices.Add(mic);
                             }
 
-                            Mics = tempMics.ToArray();
-                            tempMics.Clear();
+                            Mics = devices.ToArray();
+                            devices.Clear();
 
                             foreach (MMDevice device in audioDevices.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active))
                             {
-                                tempMics.Add(device);
+                                devices.Add(device);
                             }
 
-                            Audio = tempMics.ToArray();
+                            Audio = devices.ToArray();
 
                             MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
                             MMDevice defaultAudio = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Console);
@@ -213,7 +213,7 @@ namespace HolodeckClient.Conferencing.TabViewModel
                 ConferencingPort = 5055,
                 WebserverPort = 443,
                 HostID = LSUserManager.localUser.UserID,
-                InviteCode = (string)SharedClasses.Utils.ShortGuid.NewGuid(),
+                InviteCode = SharedClasses.Utils.ShortGuid.NewGuid(),
                 Token = "<TEST_TOKEN>"
             };
 
