@@ -456,13 +456,13 @@ namespace HolodeckClient
             }
         }
 
-        public static bool micMutedOnStart = true;
+        public static bool defaultMicMutedOnStart = true;
         public static bool MicMutedOnStart
         {
             get
             {
-                // micMutedOnStart is true, so with nothing stored the microphone starts muted.
-                return bool.Parse(ConfigManager.ReadSetting("MicMutedOnStart", micMutedOnStart.ToString()));
+                // defaultMicMutedOnStart is true, so with nothing stored the microphone starts muted.
+                return bool.Parse(ConfigManager.ReadSetting("MicMutedOnStart", defaultMicMutedOnStart.ToString()));
             }
             set
             {

@@ -83,7 +83,7 @@ namespace HolodeckClient
         /// </summary>
         private static ObservableCollection<SteamVRGuardianCommand> steamVRGuardianSources = new ObservableCollection<SteamVRGuardianCommand>();
 
-        ContextMenu cm;
+        ContextMenu guardianContextMenu;
 
 
         /// <summary>
@@ -144,10 +144,9 @@ namespace HolodeckClient
                     firstVisibleIgnored = true;
                     return;
                 }
-                var hkcu = Microsoft.Win32.Registry.CurrentUser;
                 // CreateSubKey opens the key if it already exists, so this creates it only on
                 // first use.
-                var myKey = hkcu.CreateSubKey($@"Software\Syrador\Holodeck Control Center");
+                var myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey($@"Software\Syrador\Holodeck Control Center");
                 // The value only acts as a marker, so any stored value counts as not first run. It
                 // is written before the prompt, so the prompt appears at most once even if the
                 // user dismisses it.
@@ -219,8 +218,8 @@ namespace HolodeckClient
         void FirstTimeSetupMessage()
         {
             // ShowDialog returns a nullable bool; only an explicit true opens the configuration.
-            bool? firstTime = new MessageBoxHCC("Looks like this is the first time you have opened the Holodeck Control Center.\n\nDo you want to open the Configurations Panel?", "Initial Setup", true).ShowDialog();
-            if (firstTime.HasValue && firstTime.Value )
+            bool? openConfiguration = new MessageBoxHCC("Looks like this is the first time you have opened the Holodeck Control Center.\n\nDo you want to open the Configurations Panel?", "Initial Setup", true).ShowDialog();
+            if (openConfiguration.HasValue && openConfiguration.Value )
             {
                 OnShowConfiguration(null, null);
             }
@@ -235,7 +234,7 @@ namespace HolodeckClient
 
         private void Border_MouseLeave(object sender, MouseEventArgs e)
         {
-            cm.IsOpen = false;
+            guardianContextMenu.IsOpen = false;
         }
 
         /// <summary>
@@ -265,7 +264,7 @@ namespace HolodeckClient
         {
             MenuItem mi = sender as MenuItem;
             mi.ContextMenu.IsEnabled = true;
-            mi.ContextMenu.PlacementTarget = sender as MenuItem;
+            mi.ContextMenu.PlacementTarget = mi;
             mi.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
             mi.ContextMenu.IsOpen = true;
 
@@ -303,15 +302,15 @@ namespace HolodeckClient
         /// A null BPClient means pushing this PC's chaperone files to every backpack. A backpack
         /// entry instead sends that backpack a request with an empty payload.
         /// </summary>
-        private void SetGuardian(SteamVRGuardianCommand obj)
+        private void SetGuardian(SteamVRGuardianCommand guardianCommand)
         {
-            if (obj.BPClient == null)
+            if (guardianCommand.BPClient == null)
             {
                 OnSendGuardianConfig(null, null);
             }
             else
             {
-                LSRemoteBackpackManager.Send<string>(PacketHandlerID.VRSETTINGS_CHAPERONE_REQUEST, "", obj.BPClient.connection);
+                LSRemoteBackpackManager.Send<string>(PacketHandlerID.VRSETTINGS_CHAPERONE_REQUEST, "", guardianCommand.BPClient.connection);
             }
         }
 
@@ -498,10 +497,10 @@ namespace HolodeckClient
 
         private void ContextMenu_Loaded(object sender, RoutedEventArgs e)
         {
-            cm = sender as ContextMenu;
+            guardianContextMenu = sender as ContextMenu;
             // Closes the guardian submenu when the pointer leaves its border, because the submenu
             // was opened manually on hover.
-            GetChildOfType<Border>(cm).MouseLeave += Border_MouseLeave;
+            GetChildOfType<Border>(guardianContextMenu).MouseLeave += Border_MouseLeave;
         }
     }
 

@@ -147,10 +147,10 @@ namespace HolodeckClient
         {
             if (Directory.Exists(LSLogController.LogPath))
             {
-                ProcessStartInfo Info = new ProcessStartInfo();
-                Info.Arguments = LSLogController.LogPath;
-                Info.FileName = "explorer.exe";
-                System.Diagnostics.Process.Start(Info);
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.Arguments = LSLogController.LogPath;
+                startInfo.FileName = "explorer.exe";
+                System.Diagnostics.Process.Start(startInfo);
             }
         }
 

@@ -129,7 +129,7 @@ namespace HolodeckClient.Log
 
         private static void WriteLogFile(LSLogMessageDescription _desc)
         {
-            using (StreamWriter writer = new StreamWriter(Path.Combine(m_dirPath, "HCC-Log_" + m_date.ToString() + ".txt"), true))
+            using (StreamWriter writer = new StreamWriter(Path.Combine(m_dirPath, "HCC-Log_" + m_date + ".txt"), true))
             {
                 writer.WriteLine(_desc.type.ToString() + " --- [" + DateTime.Now.ToString("dd-MM-yyyy  HH:mm:ss") + "]: " + _desc.message);
             }

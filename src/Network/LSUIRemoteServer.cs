@@ -100,20 +100,18 @@ namespace HolodeckClient.Network
 
         private static void OnUIConnection(PacketHeader _header, NetworkCommsDotNet.Connections.Connection _connection, LSConnectionDescription _description)
         {
-            LSConnectionDescription connection = _description;
-
-            if (connection.isHost)
+            if (_description.isHost)
             {
-                if (string.IsNullOrEmpty(connection.userID))
+                if (string.IsNullOrEmpty(_description.userID))
                 {
-                    connection.userID = LSUserManager.localUser.UserID;
+                    _description.userID = LSUserManager.localUser.UserID;
                 }
             }
-            connection.connection = _connection;
+            _description.connection = _connection;
 
             // Add connection to list
-            connections.Add(connection);
-            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.CONNECTED, new object[] { connection.userID });
+            connections.Add(_description);
+            LSEventHandler.DispatchLocalEvent(LSModule.REMOTE_UI, (int)LSRemoteUIEvent.CONNECTED, new object[] { _description.userID });
         }
 
         /// <summary>
@@ -157,15 +155,15 @@ namespace HolodeckClient.Network
                         case LSAssetEvent.ASSET_CHANGE_TRANSFORM:
                             try
                             {
-                                LSConnectionDescription description2 = connections.Find(x => x.isHost);
-                                if (description2 != null)
+                                LSConnectionDescription description = connections.Find(x => x.isHost);
+                                if (description != null)
                                 {
                                     LSNetworkPackage package = new LSNetworkPackage(_module, _internalEvent);
                                     _data[1] = JsonConvert.SerializeObject((LSVector3)_data[1]);
                                     _data[2] = JsonConvert.SerializeObject((LSVector3)_data[2]);
                                     package.SerializeData(_data);
                                     LSConsole.WriteLine("Send: ASSET_CHANGE_TRANSFORM", ConsoleColor.Yellow);
-                                    description2.connection.SendObject("LSUIEvent", package);
+                                    description.connection.SendObject("LSUIEvent", package);
                                 }
                             }
                             catch (NetworkCommsDotNet.CommsException e)
@@ -216,8 +214,7 @@ namespace HolodeckClient.Network
                                 if (description != null)
                                 {
                                     LSNetworkPackage package = new LSNetworkPackage(_module, _internalEvent);
-                                    LSUserInfoDescription data = (LSUserInfoDescription)_data[1];
-                                    _data[1] = JsonConvert.SerializeObject(data);
+                                    _data[1] = JsonConvert.SerializeObject((LSUserInfoDescription)_data[1]);
                                     package.SerializeData(_data);
                                     description.connection.SendObject("LSUIEvent", package);
                                 }
@@ -234,8 +231,7 @@ namespace HolodeckClient.Network
                                 if (description != null)
                                 {
                                     LSNetworkPackage package = new LSNetworkPackage(_module, _internalEvent);
-                                    LSUserImageDescription data = (LSUserImageDescription)_data[1];
-                                    _data[1] = JsonConvert.SerializeObject(data);
+                                    _data[1] = JsonConvert.SerializeObject((LSUserImageDescription)_data[1]);
                                     package.SerializeData(_data);
                                     description.connection.SendObject("LSUIEvent", package);
                                 }
@@ -280,8 +276,7 @@ namespace HolodeckClient.Network
                             try
                             {
                                 LSNetworkPackage package = new LSNetworkPackage(_module, _internalEvent);
-                                LSWorkspaceDescription data = (LSWorkspaceDescription)_data[0];
-                                _data[0] = JsonConvert.SerializeObject(data);
+                                _data[0] = JsonConvert.SerializeObject((LSWorkspaceDescription)_data[0]);
 
                                 package.SerializeData(_data);
 
@@ -344,8 +339,8 @@ namespace HolodeckClient.Network
                         case LSApplicationEvent.STOP_BACKPACK:
                             try
                             {
-                                String MACAddress = (string)_data[0];
-                                LSUser user = LSUserManager.GetLSUserByMacAddress(MACAddress);
+                                String macAddress = (string)_data[0];
+                                LSUser user = LSUserManager.GetLSUserByMacAddress(macAddress);
                                 if (user != null)
                                 {
                                     LSConnectionDescription description = connections.Find(x => x.userID == user.UserID);
@@ -357,7 +352,7 @@ namespace HolodeckClient.Network
                                     }
                                     else
                                     {
-                                        LSConsole.WriteLine($"[STOP_BACKPACK] Could not find connection with mac: {MACAddress}", ConsoleColor.Red);
+                                        LSConsole.WriteLine($"[STOP_BACKPACK] Could not find connection with mac: {macAddress}", ConsoleColor.Red);
                                     }
                                 }
                                 else

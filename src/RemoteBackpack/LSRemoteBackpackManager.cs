@@ -337,22 +337,20 @@ namespace HolodeckClient.RemoteBackpack
 
         public static void CreateBackpackConfig(string outputPath = null)
         {
-            string _hccip       = LSSettings.LocalIP;
-            BackpackConfig _backpackConfig = BackpackConfig.CreateBackpackConfig(_hccip, SERVER_PORT);
+            BackpackConfig backpackConfig = BackpackConfig.CreateBackpackConfig(LSSettings.LocalIP, SERVER_PORT);
 
             if (outputPath == null)
             {
                 string desktopPath  = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 Log.LSLogController.AddLogMessage(Log.LSLogMessageType.INFO, "Saved RemoteUserConfig to " + desktopPath);
 
-                BackpackConfig.SaveBackpackConfig(desktopPath, _backpackConfig, false);
+                BackpackConfig.SaveBackpackConfig(desktopPath, backpackConfig, false);
                 OpenExplorerAtPath(Path.Combine(desktopPath, BackpackConfig.FILE_NAME));
             }
             else
             {
-                string desktopPath = outputPath;
                 Log.LSLogController.AddLogMessage(Log.LSLogMessageType.INFO, "Saved RemoteUserConfig to " + outputPath);
-                BackpackConfig.SaveBackpackConfig(desktopPath, _backpackConfig, false);
+                BackpackConfig.SaveBackpackConfig(outputPath, backpackConfig, false);
                 OpenExplorerAtPath(Path.Combine(outputPath, BackpackConfig.FILE_NAME));
             }
         }

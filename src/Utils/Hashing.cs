@@ -20,11 +20,10 @@ namespace HolodeckClient.Utils
                 // Build a string of hexadecimal characters for each byte in the hash
                 StringBuilder sb = new StringBuilder();
 
-                using (SHA256 SHA256_ = System.Security.Cryptography.SHA256.Create())
+                using (SHA256 sha256 = System.Security.Cryptography.SHA256.Create())
                 {
-                    Encoding enc = Encoding.UTF8;
                     // The hash
-                    byte[] result = SHA256_.ComputeHash(enc.GetBytes(_text));
+                    byte[] result = sha256.ComputeHash(Encoding.UTF8.GetBytes(_text));
                     // Convert each byte to hexadecimal
                     foreach (byte b in result)
                     {

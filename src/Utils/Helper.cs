@@ -84,7 +84,7 @@ namespace HolodeckClient.Utils
             {
                 // A missing colour falls back to the colour derived from this client's own ID
                 // instead of failing.
-                return ShaToColor(MainWindow.HolodeckID);
+                return IdToColor(MainWindow.HolodeckID);
             }
 
             // Expects "#RRGGBBAA" as written by ColorToRGBA; shorter strings throw and characters
@@ -103,7 +103,7 @@ namespace HolodeckClient.Utils
         /// </summary>
         /// <param name="id">String for which will be the color generated</param>
         /// <returns>Unique color</returns>
-        public static Color ShaToColor(string id)
+        public static Color IdToColor(string id)
         {
             // GetHashCode on a .NET Framework string gives the same value for the same text within
             // one process, but it is not guaranteed across platforms or runtimes, so colours may

@@ -209,7 +209,7 @@ namespace HolodeckClient.Log.ViewModel
                 return;
 
             // Filter by main type
-            List<LSLogMessageDescription> _filteredDescs = _descs.FindAll(x => 
+            List<LSLogMessageDescription> filteredDescs = _descs.FindAll(x => 
                                                             (x.type == LSLogMessageType.INFO && ShowInfo)
                                                          || (x.type == LSLogMessageType.WARNING && ShowWarning)
                                                          || (x.type == LSLogMessageType.ERROR && ShowError)
@@ -217,8 +217,8 @@ namespace HolodeckClient.Log.ViewModel
 
             // Each line reads "[date]: message", using the date's default ToString format for the
             // current culture.
-            for (int i = 0; i < _filteredDescs.Count; i++)
-                EntryList.Add("[" + _filteredDescs[i].date.ToString() + "]: " + _filteredDescs[i].message);
+            for (int i = 0; i < filteredDescs.Count; i++)
+                EntryList.Add("[" + filteredDescs[i].date.ToString() + "]: " + filteredDescs[i].message);
         }
 
         public delegate void AddItemEvent();

@@ -136,12 +136,12 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
         /// Async void returns to the caller at the first await. The null and app checks run after
         /// the delay, against the client's state at that time.
         /// </summary>
-        private async void StartRemoteUser(BackpackClient bc, int delay)
+        private async void StartRemoteUser(BackpackClient backpackClient, int delay)
         {
             await Task.Delay(delay);
-            if (bc != null && bc.GetApplicationInfo(ID) != null)
+            if (backpackClient != null && backpackClient.GetApplicationInfo(ID) != null)
             {
-                LSRemoteBackpackManager.Start(bc, bc.GetApplicationInfo(ID));
+                LSRemoteBackpackManager.Start(backpackClient, backpackClient.GetApplicationInfo(ID));
             }
         }
 

@@ -292,8 +292,8 @@ namespace HolodeckClient.RemoteBackpack.ViewModels
                 ToolTipText = "Win: " + backpackClient.winUser + "\nMachine: " + backpackClient.machineName + "\nIP: " + backpackClient.connection.ConnectionInfo.RemoteEndPoint?.ToString() + "\nBPC Version: " + SharedClasses.Utils.Utils.FormatVersionNumber(backpackClient.version);
                 RemoteDesktopEnabled = backpackClient.remoteDesktopEnabled;
                 // remainingPercent is a fraction from 0 to 1. A value of 0.734 displays as "73 %".
-                float roundedBattery = backpackClient.remainingPercent * 100;
-                Battery = roundedBattery.ToString("f0") + " %";
+                float batteryPercent = backpackClient.remainingPercent * 100;
+                Battery = batteryPercent.ToString("f0") + " %";
                 // Maps the fraction to a battery icon level. 0.734 * 3 = 2.2 truncates to 2, and
                 // only a full 1.0 reaches 3.
                 BatteryState = (int)(backpackClient.remainingPercent * 3);
