@@ -52,14 +52,14 @@ namespace HolodeckClient.Asset.TabViewModel
 
             // Assumes the bundle is still in the asset list. If GetAsset finds nothing, reading
             // the display name below fails.
-            LSAsset asset2 = LSAssetManager.GetAsset(asset.BundleID);
+            LSAsset bundleAsset = LSAssetManager.GetAsset(asset.BundleID);
 
             InstanceID = asset.InstanceID;
             // This goes through the MotiveID setter, so building the view model also sends the
             // tracking ID back to the asset manager. InstanceID must be set on the line before, or
             // the update would carry a null ID.
             MotiveID = asset.TrackingID.ToString();
-            InstanceName = asset2.Description.DisplayName;
+            InstanceName = bundleAsset.Description.DisplayName;
             RootType = asset.RootType;
             IsLocalAsset = asset.IsLocalAsset;
         }
@@ -107,11 +107,11 @@ namespace HolodeckClient.Asset.TabViewModel
             set
             {
                 SetProperty(ref motiveID, value);
-                int resultInt;
+                int trackingID;
 
-                if (Int32.TryParse(motiveID, out resultInt))
+                if (Int32.TryParse(motiveID, out trackingID))
                 {
-                    LSAssetManager.UpdateAssetTrackingId(instanceID, instanceID, resultInt);
+                    LSAssetManager.UpdateAssetTrackingId(instanceID, instanceID, trackingID);
                 }
             }
         }
