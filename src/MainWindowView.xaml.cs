@@ -34,7 +34,6 @@ using SharedClasses.Voice;
 using System.Windows.Controls.Primitives;
 using SharedClasses.Utils.Behaviors.Rendering;
 using System.IO;
-using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Application = System.Windows.Application;
